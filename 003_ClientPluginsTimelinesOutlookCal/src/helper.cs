@@ -1,0 +1,288 @@
+using System;
+using System.Resources;
+using System.Reflection;
+using System.Xml.Serialization;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Linq;
+
+#pragma warning disable
+
+internal class IntegrityChecker
+{
+    /// <summary>
+    /// Computes a checksum over selected sections of the loaded module image
+    /// and ends the process when it does not match the stored value.
+    /// </summary>
+    internal static unsafe void VerifyChecksum()
+    {
+        Module module = typeof(IntegrityChecker).Module;
+        byte* imageBase = (byte*)(void*)Marshal.GetHINSTANCE(module);
+        if ((nint)imageBase == -1)
+        {
+            return;
+        }
+
+        string fullyQualifiedName = module.FullyQualifiedName;
+        bool loadedFromBytes = fullyQualifiedName.Length > 0 && fullyQualifiedName[0] == '<';
+
+        byte* ntHeaders = imageBase + *(uint*)(imageBase + 60);
+        ushort sectionCount = *(ushort*)(ntHeaders + 6);
+        ushort optionalHeaderSize = *(ushort*)(ntHeaders + 20);
+        uint* section = (uint*)(ntHeaders + 24 + optionalHeaderSize);
+
+        uint h0 = 712388558u;
+        uint h1 = 2027603656u;
+        uint h2 = 1660628923u;
+        uint h3 = 1805386778u;
+        uint expected = 0u;
+
+        for (int i = 0; i < sectionCount; i++)
+        {
+            uint nameKey = section[0] * section[1];
+            section += 2;
+            if (nameKey == 2381882584u || nameKey == 1118119882u)
+            {
+                uint wordCount = section[0] >> 2;
+                uint offset = loadedFromBytes ? section[3] : section[1];
+                uint* data = (uint*)(imageBase + offset);
+                if (nameKey == 2381882584u)
+                {
+                    data += 2;
+                    wordCount -= 2u;
+                    wordCount -= 27u;
+                }
+                for (uint j = 0u; j < wordCount; j++)
+                {
+                    uint next = (h0 ^ *data++) + (h1 + h2) + h3;
+                    h0 = h1;
+                    h1 = h2;
+                    h2 = h3;
+                    h3 = next;
+                }
+                if (nameKey == 2381882584u)
+                {
+                    for (uint j = 0u; j < 27u; j++)
+                    {
+                        expected = *data++;
+                    }
+                }
+            }
+            section += 8;
+        }
+
+        if (expected != h3)
+        {
+            FailFast();
+        }
+    }
+
+    /// <summary>
+    /// This method ends the process immediately through Environment.FailFast.
+    /// </summary>
+    internal static void FailFast()
+    {
+        Environment.FailFast(null);
+    }
+}
+
+internal class EmbeddedResources
+{
+    /// <summary>
+    /// Get int value of assembly's resource, given its index.
+    /// </summary>
+    public static int GetIntValue(int a)
+    {
+        return ResourceTable.Instance.Int32Values[a];
+    }
+
+    /// <summary>
+    /// Get long value of assembly's resource, given its index.
+    /// </summary>
+    public static long GetLongValue(int a)
+    {
+        return ResourceTable.Instance.Int64Values[a];
+    }
+
+    /// <summary>
+    /// Get float value of assembly's resource, given its index.
+    /// </summary>
+    public static float GetFloatValue(int a)
+    {
+        return ResourceTable.Instance.SingleValues[a];
+    }
+
+    /// <summary>
+    /// Get double value of assembly's resource, given its index.
+    /// </summary>
+    public static double GetDoubleValue(int a)
+    {
+        return ResourceTable.Instance.DoubleValues[a];
+    }
+
+    /// <summary>
+    /// Read serialized array from a byte array.
+    /// </summary>
+    public static Array DeserializeArray(byte[] a)
+    {
+        Stream stream = ResourceStreams.hb((Stream)new MemoryStream(a));
+        try
+        {
+            return ResourceTable.ReadArray(stream);
+        }
+        finally
+        {
+            if (stream != null)
+            {
+                stream.Dispose();
+            }
+        }
+    }
+
+    public static string GetManifestResourceName()
+    {
+        char[] array = ".\u001f\u0002#".ToCharArray();
+        int num = array.Length;
+        while (--num >= 0)
+        {
+            array[num] = (char)(array[num] ^ 105);
+        }
+        return new string(array);
+    }
+
+    private sealed class ResourceTable
+    {
+        private static readonly NameProvider nameProvider = new NameProvider(GetManifestResourceName);
+
+        public static readonly ResourceTable Instance = new ResourceTable();
+
+        internal int[] Int32Values;
+        internal long[] Int64Values;
+        internal float[] SingleValues;
+        internal double[] DoubleValues;
+
+        private ResourceTable()
+        {
+            Stream stream = ResourceStreams.hb(Assembly.GetExecutingAssembly().GetManifestResourceStream(nameProvider()));
+            ReadValues(stream);
+        }
+
+        private void ReadValues(Stream a)
+        {
+            BinaryReader reader = new BinaryReader(a);
+
+            int count = reader.ReadInt32() ^ 239609468;
+            if (count > 0)
+            {
+                Int32Values = new int[count];
+                while (--count >= 0)
+                {
+                    Int32Values[count] = reader.ReadInt32() ^ 1666245917;
+                }
+            }
+
+            count = reader.ReadInt32() ^ 783802282;
+            if (count > 0)
+            {
+                Int64Values = new long[count];
+                while (--count >= 0)
+                {
+                    Int64Values[count] = reader.ReadInt64() ^ 1089766503L;
+                }
+            }
+
+            count = reader.ReadInt32() ^ 634875228;
+            if (count > 0)
+            {
+                SingleValues = new float[count];
+                while (--count >= 0)
+                {
+                    SingleValues[count] = reader.ReadSingle();
+                }
+            }
+
+            count = reader.ReadInt32() ^ 1642305359;
+            if (count > 0)
+            {
+                DoubleValues = new double[count];
+                while (--count >= 0)
+                {
+                    DoubleValues[count] = reader.ReadDouble();
+                }
+            }
+        }
+
+        internal static Array ReadArray(Stream a)
+        {
+            BinaryReader reader = new BinaryReader(a);
+            int length = reader.ReadInt32() ^ 639935323;
+            string typeName = reader.ReadString();
+            byte elementType = reader.ReadByte();
+
+            if (elementType == 1)
+            {
+                byte[] bytes = new byte[length];
+                reader.Read(bytes, 0, length);
+                return bytes;
+            }
+
+            if (elementType == 2)
+            {
+                return reader.ReadChars(length);
+            }
+
+            Array array = Array.CreateInstance(Type.GetType(typeName, true), length);
+            ReadElements(elementType, array, length, reader);
+            return array;
+        }
+
+        private static void ReadElements(byte elementType, Array array, int length, BinaryReader reader)
+        {
+            for (int i = 0; i < length; i++)
+            {
+                object value;
+                switch (elementType)
+                {
+                    case 3:
+                        value = reader.ReadBoolean();
+                        break;
+                    case 4:
+                        value = reader.ReadDouble();
+                        break;
+                    case 5:
+                        value = reader.ReadInt16();
+                        break;
+                    case 6:
+                        value = reader.ReadInt32();
+                        break;
+                    case 7:
+                        value = reader.ReadInt64();
+                        break;
+                    case 8:
+                        value = reader.ReadSByte();
+                        break;
+                    case 9:
+                        value = reader.ReadSingle();
+                        break;
+                    case 10:
+                        value = reader.ReadUInt16();
+                        break;
+                    case 11:
+                        value = reader.ReadUInt32();
+                        break;
+                    case 12:
+                        value = reader.ReadUInt64();
+                        break;
+                    case 13:
+                        value = reader.ReadDecimal();
+                        break;
+                    default:
+                        throw new InvalidOperationException();
+                }
+                array.SetValue(value, i);
+            }
+        }
+    }
+
+    private delegate string NameProvider();
+}
