@@ -18,6 +18,20 @@ namespace Plugins.AutoCAD
             return string.Equals( application.ProcessName, "acad", StringComparison.Ordinal );
         }
 
+        protected override DocumentInfo GetDocumentInfo( ApplicationInfo application )
+        {
+            try
+            {
+                var document = RetrieveAutoCAD();
+                _allSessions[application.WindowTitle] = document;
+                return document;
+            }
+            catch ( COMException e ) when ( (uint)e.HResult == RpcServerCallRetryLater )
+            {
+                return _allSessions.TryGetValue( application.WindowTitle, out var document ) ? document : null;
+            }
+        }
+
         private DocumentInfo RetrieveAutoCAD()
         {
             var document = new DocumentInfo();
@@ -28,8 +42,8 @@ namespace Plugins.AutoCAD
             {
                 acad = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject( "AutoCAD.Application" );
 
-                dynamic acDoc = ReflectionDynamicWrapperExtension.Wrap( acad ).ActiveDocument;
-                dynamic fullName = ReflectionDynamicWrapperExtension.Wrap( acDoc ).FullName;
+                dynamic acDoc = ReflectionDynamicWrapperExtension.ToDynamicWrapper( acad ).ActiveDocument;
+                dynamic fullName = ReflectionDynamicWrapperExtension.ToDynamicWrapper( acDoc ).FullName;
 
                 if ( string.IsNullOrEmpty( fullName ) )
                     return null;

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
 
-internal class IntegrityChecker
+internal partial class IntegrityChecker
 {
 	internal static unsafe void VerifyImage()
 	{

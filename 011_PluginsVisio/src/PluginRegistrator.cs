@@ -1,14 +1,7 @@
 namespace Plugins.Visio
 {
-  using Oblatix.ManicTime.Shared.Plugins;
-  using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
-
-  [Plugin]
-  public class PluginRegistrator
+  // One class with 009_Plugins' PluginRegistrator, whose constructor registers VisioRetriever too.
+  public partial class PluginRegistrator
   {
-    public PluginRegistrator(IServiceRegistry serviceRegistry)
-    {
-      serviceRegistry.RegisterInstance<IDocumentRetreiver>(new VisioRetriever());
-    }
   }
 }

@@ -4,7 +4,7 @@ namespace Plugins.Visio
   using System.Collections.Generic;
   using System.IO;
   using System.Runtime.InteropServices;
-  using Oblatix.ManicTime.Common.Win32.COM;
+  using Finkit.ManicTime.Common.Win32.COM;
   using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
   using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
 
@@ -22,6 +22,20 @@ namespace Plugins.Visio
         application.ProcessName,
         "Visio",
         StringComparison.InvariantCultureIgnoreCase);
+    }
+
+    protected override DocumentInfo? GetDocumentInfo(ApplicationInfo application)
+    {
+      try
+      {
+        var documentInfo = GetActiveDocumentInfo();
+        visioDocumentInfos[application.WindowTitle] = documentInfo;
+        return documentInfo;
+      }
+      catch (COMException e) when ((uint)e.HResult == ServerCallRetryLaterError)
+      {
+        return visioDocumentInfos.TryGetValue(application.WindowTitle, out var documentInfo) ? documentInfo : null;
+      }
     }
 
     private DocumentInfo? GetActiveDocumentInfo()

@@ -24,6 +24,20 @@ namespace Plugins.MsProject
 				StringComparison.OrdinalIgnoreCase);
 		}
 
+		protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+		{
+			try
+			{
+				var documentInfo = GetVisioDocument();
+				documentCache[application.WindowTitle] = documentInfo;
+				return documentInfo;
+			}
+			catch (COMException e) when ((uint)e.HResult == RpcServerCallRetryLater)
+			{
+				return documentCache.TryGetValue(application.WindowTitle, out var documentInfo) ? documentInfo : null;
+			}
+		}
+
 		private DocumentInfo GetVisioDocument()
 		{
 			DocumentInfo documentInfo = null;
@@ -32,8 +46,8 @@ namespace Plugins.MsProject
 			try
 			{
 				ofcapp = MarshalEx.GetActiveObject("MSProject.Application");
-				dynamic ofc = ReflectionDynamicWrapperExtension.GetMemberValue(ofcapp).Object;
-				dynamic docobj = ReflectionDynamicWrapperExtension.GetMemberValue(ofc).ActiveProjectFile;
+				dynamic ofc = ReflectionDynamicWrapperExtension.ToDynamicWrapper(ofcapp).Object;
+				dynamic docobj = ReflectionDynamicWrapperExtension.ToDynamicWrapper(ofc).ActiveProjectFile;
 				if (!string.IsNullOrEmpty((string)docobj))
 				{
 					documentInfo = new DocumentInfo();

@@ -5,11 +5,12 @@ using Plugins.MsProject;
 namespace Plugins.Visio
 {
 	[Plugin]
-	public class PluginRegistrator
+	public partial class PluginRegistrator
 	{
 		public PluginRegistrator(IServiceRegistry serviceRegistry)
 		{
 			serviceRegistry.RegisterInstance<IDocumentRetreiver>(new MsProjectRetriever());
+			serviceRegistry.RegisterInstance<IDocumentRetreiver>(new VisioRetriever());
 		}
 	}
 }

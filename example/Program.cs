@@ -1,0 +1,45 @@
+// Plays the host's part: starts the stand-in host on an environment file, creates every
+// [Plugin] class and answers the commands read from standard input, one a line.
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Finkit.ManicTime.Client;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+var host = PluginHost.FromFile(args.Length > 0 ? args[0] : "example/environment.json");
+host.LoadPlugins(Assembly.Load("Plugins"));
+foreach (var plugin in host.Plugins)
+    Console.WriteLine($"plugin {plugin.Type.FullName}: {plugin.Context.ContentDir}");
+
+string line;
+while ((line = Console.ReadLine()) != null)
+{
+    var words = Regex.Matches(line, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
+    if (words.Length == 0)
+        continue;
+    int? Number(int i) => words.Length > i ? int.Parse(words[i]) : null;
+    switch (words[0])
+    {
+        case "quit":
+            return;
+        case "plugins":
+            foreach (var text in host.Describe())
+                Console.WriteLine(text);
+            break;
+        case "document" when words.Length >= 3:
+            foreach (var text in host.Document(new ApplicationInfo
+                     {
+                         ProcessName = words[1], WindowTitle = words[2], ProcessId = Number(3), ProductMajorPart = Number(4), WindowHandle = Number(5) ?? 0
+                     }))
+                Console.WriteLine(text);
+            break;
+        case "status" when words.Length >= 2:
+            foreach (var text in host.Status(new ActiveProcess { ProcessName = words[1], ProcessId = Number(2), ProductMajorPart = Number(3) }, Number(4) ?? 0))
+                Console.WriteLine(text);
+            break;
+        default:
+            Console.WriteLine("unknown command: " + line);
+            break;
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Plugins.Tests
+{
+    public class ComRetrieverTests
+    {
+        [Fact]
+        public void EveryComRetrieverIsRegisteredByItsPlugin()
+        {
+            var host = TestHost.Start();
+
+            var registered = host.Describe().ToList();
+
+            foreach (var name in new[] { "Plugins.Acrobat.AcrobatRetreiver", "Plugins.AutoCAD.AutoCADRetriever", "Plugins.MsProject.MsProjectRetriever", "Plugins.Visio.VisioRetriever" })
+                Assert.Contains("document retriever: " + name, registered);
+        }
+
+        [Theory]
+        [InlineData("AutoCADRetriever", "acad")]
+        [InlineData("MsProjectRetriever", "WINPROJ")]
+        [InlineData("VisioRetriever", "visio")]
+        public void ARetrieverAsksItsApplicationOnlyForItsOwnProcess(string retriever, string processName)
+        {
+            var host = TestHost.Start();
+
+            Assert.StartsWith("error COMException", host.Answer(retriever, processName, "Drawing1 - app"));
+            Assert.Equal("none", host.Answer(retriever, "notepad", "Drawing1 - app"));
+        }
+
+        [Fact]
+        public void AcrobatLogsItsErrorOnceAndThenAnswersNone()
+        {
+            var host = TestHost.Start();
+            var log = new StringWriter();
+            var standardError = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                Assert.Equal("none", host.Answer("AcrobatRetreiver", "AcroRd32", "a.pdf - Adobe Acrobat Reader"));
+                Assert.Equal("none", host.Answer("AcrobatRetreiver", "AcroRd32", "b.pdf - Adobe Acrobat Reader"));
+            }
+            finally
+            {
+                Console.SetError(standardError);
+            }
+
+            Assert.Single(log.ToString().Split('\n'), l => l.StartsWith("[ERROR]"));
+        }
+    }
+}
