@@ -1,13 +1,20 @@
 // Plays the host's part: starts the stand-in host on an environment file, creates every
 // [Plugin] class and answers the commands read from standard input, one a line.
 using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using CalendarWeb;
 using Finkit.ManicTime.Client;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Newtonsoft.Json.Linq;
 
 var host = PluginHost.FromFile(args.Length > 0 ? args[0] : "example/environment.json");
+using var calendarWeb = host.Environment["calendarWeb"] is JObject web
+    ? new CalendarWebService((int)web["port"], JObject.Parse(File.ReadAllText(Path.Combine(host.BaseDir, (string)web["data"]))))
+    : null;
 host.LoadPlugins(Assembly.Load("Plugins"));
 foreach (var plugin in host.Plugins)
     Console.WriteLine($"plugin {plugin.Type.FullName}: {plugin.Context.ContentDir}");
@@ -36,6 +43,14 @@ while ((line = Console.ReadLine()) != null)
             break;
         case "status" when words.Length >= 2:
             foreach (var text in host.Status(new ActiveProcess { ProcessName = words[1], ProcessId = Number(2), ProductMajorPart = Number(3) }, Number(4) ?? 0))
+                Console.WriteLine(text);
+            break;
+        case "dayview" when words.Length >= 4:
+            foreach (var text in host.DayView(words[1], DateTime.Parse(words[2], CultureInfo.InvariantCulture), DateTime.Parse(words[3], CultureInfo.InvariantCulture), TimeSpan.FromSeconds(30)))
+                Console.WriteLine(text);
+            break;
+        case "search" when words.Length >= 4:
+            foreach (var text in host.Search(words[1], DateTime.Parse(words[2], CultureInfo.InvariantCulture), DateTime.Parse(words[3], CultureInfo.InvariantCulture), words.Length > 4 ? words[4] : null))
                 Console.WriteLine(text);
             break;
         default:

@@ -5,7 +5,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.DayStartShift;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.Plugins;
@@ -28,6 +37,11 @@ namespace Finkit.ManicTime.Client
             Settings = new GlobalAppSettings(DataDir, settings);
             Container.RegisterInstance(Settings);
             Container.RegisterInstance(LoggerFactory.Create(b => b.AddConsole(o => o.LogToStandardErrorThreshold = LogLevel.Trace)));
+            Container.RegisterInstance<ITimelineTypeRegistry>(Timelines);
+            Container.RegisterInstance<ISourceTypeRegistry>(Timelines);
+            Container.RegisterInstance<ITimelineFactory>(Timelines);
+            Container.RegisterInstance<ITimelineEntityFactory>(Timelines);
+            Container.RegisterInstance<ITranslator>(new Translator());
         }
 
         /// <summary>The host for an environment file; relative paths in it are taken from its folder.</summary>
@@ -39,13 +53,23 @@ namespace Finkit.ManicTime.Client
         public string DataDir { get; }
         public GlobalAppSettings Settings { get; }
         public Container Container { get; } = new Container();
+        public TimelineRegistry Timelines { get; } = new TimelineRegistry();
         public List<(Type Type, PluginContext Context, object Instance)> Plugins { get; } = new List<(Type, PluginContext, object)>();
 
         /// <summary>Creates every [Plugin] class of the assembly, each with its own PluginContext.</summary>
         public void LoadPlugins(Assembly assembly)
         {
             var assemblyDir = Path.GetDirectoryName(assembly.Location);
-            foreach (var type in assembly.GetTypes().Where(t => t.GetCustomAttribute<PluginAttribute>() != null).OrderBy(t => t.FullName))
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(t => t != null).ToArray(); // the WPF views can't load here
+            }
+            foreach (var type in types.Where(t => t.GetCustomAttribute<PluginAttribute>() != null).OrderBy(t => t.FullName))
             {
                 var name = type.Namespace ?? type.Name;
                 var context = new PluginContext(new PluginSpec(name), Path.Combine(DataDir, "Plugins", name), assemblyDir);
@@ -69,7 +93,69 @@ namespace Finkit.ManicTime.Client
                 yield return "document retriever: " + retriever.GetType().FullName;
             foreach (var provider in Container.GetAllInstances<IApplicationStatusProvider>())
                 yield return "status provider: " + provider.GetType().FullName;
+            foreach (var name in Timelines.TimelineTypes.Keys.OrderBy(n => n))
+                yield return "timeline type: " + name + (Timelines.TimelineFactories.ContainsKey(name) ? " (factory)" : "") + (Timelines.EntityFactories.ContainsKey(name) ? " (entity factory)" : "");
+            foreach (var name in Timelines.SourceTypes.Keys.OrderBy(n => n))
+                yield return "source type: " + name;
+            foreach (var (name, loader) in Timelines.DayViewLoaders.OrderBy(p => p.Key))
+                yield return $"day view loader: {name}: {loader.GetType().FullName}";
+            foreach (var (name, fetcher) in Timelines.ActivityFetchers.OrderBy(p => p.Key))
+                yield return $"activity fetcher: {name}: {fetcher.GetType().FullName}";
+            foreach (var name in Timelines.WizardFactories.Keys.OrderBy(n => n))
+                yield return "add-timeline wizard: " + name;
         }
+
+        /// <summary>The environment's timeline of that name, made by the factory its type registered, with its properties.</summary>
+        public Timeline CreateTimeline(string name)
+        {
+            var section = Environment["timelines"]?[name] as JObject ?? throw new ArgumentException($"The environment has no timeline {name}.");
+            var typeName = (string)section["type"];
+            var timeline = Timelines.Create(typeName, (string)section["sourceType"] ?? typeName);
+            timeline.DisplayName = name;
+            timeline.TimelineKey = name;
+            foreach (var property in (section["properties"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+                timeline.Properties[property.Name] = property.Value is JValue value ? value.Value : property.Value;
+            return timeline;
+        }
+
+        /// <summary>The day view loader's activities for the timeline, a line each, or its error.</summary>
+        public IEnumerable<string> DayView(string name, DateTime from, DateTime to, TimeSpan timeLimit)
+        {
+            var timeline = CreateTimeline(name);
+            if (!Timelines.DayViewLoaders.TryGetValue(timeline.SourceTypeName, out var loader))
+                return new[] { "no day view loader for " + timeline.SourceTypeName };
+            var done = new System.Threading.Tasks.TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
+            loader.BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, from, to, (result, error) => done.TrySetResult((result, error)));
+            if (!done.Task.Wait(timeLimit))
+                return new[] { "timed out" };
+            var (results, exception) = done.Task.Result;
+            if (exception != null)
+                return new[] { $"error {exception.GetType().Name}: {exception.Message}" };
+            results.TryGetValue(timeline, out var loaded);
+            return (loaded?.Activities ?? Array.Empty<Activity>()).Select(Line);
+        }
+
+        /// <summary>The activity fetcher's activities for the timeline from one day to another, a line each, or its error.</summary>
+        public IEnumerable<string> Search(string name, DateTime fromDate, DateTime toDate, string query)
+        {
+            var timeline = CreateTimeline(name);
+            if (!Timelines.ActivityFetchers.TryGetValue(timeline.SourceTypeName, out var fetcher))
+                return new[] { "no activity fetcher for " + timeline.SourceTypeName };
+            var lines = new List<string>();
+            try
+            {
+                foreach (var activity in fetcher.Enumerate(timeline, fromDate.AsDayNumber(), toDate.AsDayNumber(), query, false))
+                    lines.Add(Line(activity));
+            }
+            catch (Exception e)
+            {
+                lines.Add($"error {(e is AggregateException a ? a.InnerException : e).GetType().Name}: {(e is AggregateException b ? b.InnerException : e).Message}");
+            }
+            return lines;
+        }
+
+        static string Line(Activity a) =>
+            $"{a.StartTime:yyyy-MM-dd HH:mm} | {a.EndTime:yyyy-MM-dd HH:mm} | {a.Group?.DisplayName} #{a.Group?.Color:X6} | {a.DisplayName}{(a.IsActive ? "" : " (inactive)")}";
 
         /// <summary>Every document retriever's answer, in CallOrder.</summary>
         public IEnumerable<string> Document(ApplicationInfo application)
