@@ -4,7 +4,6 @@ using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.Plugins;
-using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
 namespace Plugins.CustomTitle
 {
