@@ -8,6 +8,7 @@ using Finkit.ManicTime.Client;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 var host = PluginHost.FromFile(args.Length > 0 ? args[0] : "example/environment.json");
+UIAComWrapper.AutomationElement.LoadWindows(host.Environment["windows"]);
 host.LoadPlugins(Assembly.Load("Plugins"));
 foreach (var plugin in host.Plugins)
     Console.WriteLine($"plugin {plugin.Type.FullName}: {plugin.Context.ContentDir}");

@@ -37,9 +37,9 @@ internal static class BraveHelpers
 
     public static string ReadWindowTitle(IntPtr handle)
     {
-        var sb = new StringBuilder(Oblatix.ManicTime.Common.Win32.WindowsFunctions.GetWindowTextLength(handle) + 1);
+        var sb = new StringBuilder(WindowsFunctions.GetWindowTextLength(handle) + 1);
 
-        if (Oblatix.ManicTime.Common.Win32.WindowsFunctions.GetWindowText(handle, sb, sb.Capacity) is 0)
+        if (WindowsFunctions.GetWindowText(handle, sb, sb.Capacity) is 0)
             return null;
 
         return sb.ToString();

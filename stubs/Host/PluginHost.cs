@@ -28,6 +28,7 @@ namespace Finkit.ManicTime.Client
             Settings = new GlobalAppSettings(DataDir, settings);
             Container.RegisterInstance(Settings);
             Container.RegisterInstance(LoggerFactory.Create(b => b.AddConsole(o => o.LogToStandardErrorThreshold = LogLevel.Trace)));
+            global::ManicTime.Client.Tracker.Win.WindowsFunctions.LoadWindows(environment["windows"]);
         }
 
         /// <summary>The host for an environment file; relative paths in it are taken from its folder.</summary>

@@ -68,6 +68,10 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         public int CallOrder { get; set; }
     }
 
+}
+
+namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking
+{
     public enum ApplicationStatusCacheOption
     {
         None,
