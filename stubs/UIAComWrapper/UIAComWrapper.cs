@@ -65,25 +65,16 @@ namespace UIAComWrapper
         public AutomationElementInformation Current { get; }
 
         /// <summary>The window's element, or null when no window has that handle.</summary>
-        public static AutomationElement FromHandle(IntPtr hwnd) => windows.TryGetValue(hwnd, out var element) ? element : null;
+        public static AutomationElement FromHandle(IntPtr hwnd) => windows.GetValueOrDefault(hwnd);
 
         public bool TryGetCurrentPattern(AutomationPattern pattern, out object patternObject) => patterns.TryGetValue(pattern, out patternObject);
-
-        /// <summary>Sets the window's tree; null removes the window.</summary>
-        public static void SetWindow(IntPtr hwnd, AutomationElement root)
-        {
-            if (root == null)
-                windows.TryRemove(hwnd, out _);
-            else
-                windows[hwnd] = root;
-        }
 
         /// <summary>Replaces every window by the environment's "windows" section.</summary>
         public static void LoadWindows(JToken windowsSection)
         {
             windows.Clear();
             foreach (var window in windowsSection ?? new JArray())
-                SetWindow(new IntPtr((long)window["handle"]), Parse(window["element"]));
+                windows[new IntPtr((long)window["handle"])] = Parse(window["element"]);
         }
 
         static AutomationElement Parse(JToken e) => e == null ? null : new AutomationElement(
