@@ -67,7 +67,6 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         /// <summary>Retrievers are asked in ascending order.</summary>
         public int CallOrder { get; set; }
     }
-
 }
 
 namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking
