@@ -15,6 +15,7 @@ var host = PluginHost.FromFile(args.Length > 0 ? args[0] : "example/environment.
 using var calendarWeb = host.Environment["calendarWeb"] is JObject web
     ? new CalendarWebService((int)web["port"], JObject.Parse(File.ReadAllText(Path.Combine(host.BaseDir, (string)web["data"]))))
     : null;
+UIAComWrapper.AutomationElement.LoadWindows(host.Environment["windows"]);
 host.LoadPlugins(Assembly.Load("Plugins"));
 foreach (var plugin in host.Plugins)
     Console.WriteLine($"plugin {plugin.Type.FullName}: {plugin.Context.ContentDir}");

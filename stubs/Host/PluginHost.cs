@@ -42,6 +42,7 @@ namespace Finkit.ManicTime.Client
             Container.RegisterInstance<ITimelineFactory>(Timelines);
             Container.RegisterInstance<ITimelineEntityFactory>(Timelines);
             Container.RegisterInstance<ITranslator>(new Translator());
+            global::ManicTime.Client.Tracker.Win.WindowsFunctions.LoadWindows(environment["windows"]);
         }
 
         /// <summary>The host for an environment file; relative paths in it are taken from its folder.</summary>
