@@ -15,6 +15,8 @@ var host = PluginHost.FromFile(args.Length > 0 ? args[0] : "example/environment.
 using var calendarWeb = host.Environment["calendarWeb"] is JObject web
     ? new CalendarWebService((int)web["port"], JObject.Parse(File.ReadAllText(Path.Combine(host.BaseDir, (string)web["data"]))))
     : null;
+if (host.Environment["outlook"] is JObject outlook)
+    Finkit.ManicTime.Common.Win32.COM.MarshalEx.RegisterActiveObject("Outlook.Application", new Outlook.Application(outlook["folders"].ToObject<System.Collections.Generic.List<Outlook.MAPIFolder>>()));
 host.LoadPlugins(Assembly.Load("Plugins"));
 foreach (var plugin in host.Plugins)
     Console.WriteLine($"plugin {plugin.Type.FullName}: {plugin.Context.ContentDir}");

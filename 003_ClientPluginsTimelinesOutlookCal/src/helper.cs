@@ -8,7 +8,7 @@ using System.Linq;
 
 #pragma warning disable
 
-internal class IntegrityChecker
+internal partial class IntegrityChecker
 {
     /// <summary>
     /// Computes a checksum over selected sections of the loaded module image

@@ -109,14 +109,18 @@ namespace Finkit.ManicTime.Client
         public Timeline CreateTimeline(string name)
         {
             var section = Environment["timelines"]?[name] as JObject ?? throw new ArgumentException($"The environment has no timeline {name}.");
-            var typeName = (string)section["type"];
-            var timeline = Timelines.Create(typeName, (string)section["sourceType"] ?? typeName);
+            var typeName = Registered(Timelines.TimelineFactories.Keys, (string)section["type"]);
+            var timeline = Timelines.Create(typeName, Registered(Timelines.SourceTypes.Keys, (string)section["sourceType"]) ?? typeName);
             timeline.DisplayName = name;
             timeline.TimelineKey = name;
             foreach (var property in (section["properties"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
                 timeline.Properties[property.Name] = property.Value is JValue value ? value.Value : property.Value;
             return timeline;
         }
+
+        /// <summary>The registered name that is the given one or ends in "/" and it (the part after the prefix).</summary>
+        static string Registered(IEnumerable<string> names, string name) =>
+            name == null ? null : names.FirstOrDefault(n => n == name || n.EndsWith("/" + name, StringComparison.Ordinal)) ?? name;
 
         /// <summary>The day view loader's activities for the timeline, a line each, or its error.</summary>
         public IEnumerable<string> DayView(string name, DateTime from, DateTime to, TimeSpan timeLimit)

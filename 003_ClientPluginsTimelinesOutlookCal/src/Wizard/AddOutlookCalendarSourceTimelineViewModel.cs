@@ -235,8 +235,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 OutlookCalendarTimeline outlookCalendarTimeline;
                 if (this.State.EditedTimeline == null)
                 {
-                    outlookCalendarTimeline = (OutlookCalendarTimeline)this.timelineFactory.Create("OutlookCalendar", "OutlookCalendar");
-                    outlookCalendarTimeline.SourceTypeName = "OutlookCalendar";
+                    outlookCalendarTimeline = (OutlookCalendarTimeline)this.timelineFactory.Create(OutlookCalendarLoaderPlugin.TimelineTypeName, OutlookCalendarLoaderPlugin.SourceTypeName);
+                    outlookCalendarTimeline.SourceTypeName = OutlookCalendarLoaderPlugin.SourceTypeName;
                 }
                 else
                 {
