@@ -7,8 +7,10 @@ using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShift;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -31,9 +33,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
         {
-            var activities = from a in office365CalendarService.GetRecords(timeline, TimeSpan.FromTicks(startDate).TotalDays - 1, TimeSpan.FromTicks(endDate).TotalDays + 1, CancellationToken.None)
-                select timelineEntityFactory.Create<Activity>(timeline)
-                into record
+            var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShiftAsTimeSpan();
+            credentials.SetGlobalCredentialsFromTimelineOptions((ExchangeCalendarTimeline)timeline);
+            var activities = from record in ExchangeCalendarImporter.GetEvents((ExchangeCalendarTimeline)timeline, () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline),
+                    startDate.AsStartDateTime(dayStartShift), (endDate + 1).AsStartDateTime(dayStartShift), office365CalendarService, iIpe.Decrypt, dayStartShift)
                 orderby record.EndTime
                 select record;
 

@@ -9,9 +9,12 @@ using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Folders;
+using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShift;
 using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Logging;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -38,14 +41,25 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             {
 				var result = new Dictionary<Timeline, DayViewLoadResult>();
 
-				foreach (var timeline in timelinesWithTimestamps.Keys)
+				try
 				{
-					var activities = office365CalendarService.GetRecords(timeline, TimeSpan.FromTicks(fromLocalTime.Ticks).TotalDays - 1, TimeSpan.FromTicks(toLocalTime.Ticks).TotalDays + 1, CancellationToken.None)
-						.Where(a => a != null && !(a.StartTime > toLocalTime) && !(a.EndTime < fromLocalTime))
-						.Select(a => timelineEntityFactory.Create<Activity>(timeline))
-						.ToArray();
+					var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShiftAsTimeSpan();
+					foreach (var timeline in timelinesWithTimestamps.Keys)
+					{
+						var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+						credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+						var activities = ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline, () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), fromLocalTime, toLocalTime, office365CalendarService, iIpe.Decrypt, dayStartShift)
+							.Where(a => a != null && !(a.StartTime > toLocalTime) && !(a.EndTime < fromLocalTime))
+							.ToArray();
 
-					result[timeline] = new DayViewLoadResult(activities, new Folder[0], null);
+						result[timeline] = new DayViewLoadResult(activities, new Folder[0], null);
+					}
+				}
+				catch (Exception e)
+				{
+					ApplicationLog.WriteError(e);
+					onLoadComplete(result, e);
+					return;
 				}
 
                 onLoadComplete(result, null);

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Shared.Logging;
 using Microsoft.Identity.Client;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar

@@ -5,6 +5,7 @@ using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Json;
 using Newtonsoft.Json;
@@ -17,12 +18,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     readonly Office365Authentication m_Authentication;
     readonly Office365Credentials m_Credentials;
     readonly TimelinesMessageClient m_TimelinesMessageClient;
+    readonly GlobalAppSettings m_GlobalAppSettings;
 
-    public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient)
+    public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient, GlobalAppSettings globalAppSettings)
     {
       m_Credentials = globCredentials;
       m_Authentication = authentication;
       m_TimelinesMessageClient = timelinesMessageClient;
+      m_GlobalAppSettings = globalAppSettings;
     }
 
     public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to, ExchangeCalendarTimeline timeline = null)
@@ -30,7 +33,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
       await RefreshToken(timeline).ConfigureAwait(false);
       var credential = new AuthenticationHeaderValue("Bearer", m_Credentials.AccessToken);
 
-      var uri = "https://outlook.office.com/api/v2.0/me/calendarview?startDateTime={0:s}&endDateTime={1:s}&$select=Start,End,Subject"
+      var address = m_GlobalAppSettings.GetSnapshot().Get<string>("Office365CalendarAddress") ?? "https://outlook.office.com/api/v2.0/";
+      var uri = (address + "me/calendarview?startDateTime={0:s}&endDateTime={1:s}&$select=Start,End,Subject,IsAllDay,Location,Categories")
         .SafeFormat(from, to);
       
       HttpClient client = null;

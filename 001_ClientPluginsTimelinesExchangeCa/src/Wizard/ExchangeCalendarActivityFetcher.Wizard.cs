@@ -1,18 +1,19 @@
 using System.Windows;
 using System.Windows.Controls;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.Logging;
-using Oblatix.ManicTime.Common.Servers.Repositories;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.AppSettings;
 using Microsoft.Identity.Client;
 using Exception = System.Exception;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 
@@ -27,7 +28,7 @@ public partial class AddExchangeCalendarSourceTimelineView : ViewControl
 public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEditorWizardState>
 {
     private readonly ITimelineFactory _timelineFactory;
-    private readonly Oblatix.ManicTime.Plugins.ITimelineEntityFactory _timelineEntityFactory;
+    private readonly Finkit.ManicTime.Plugins.ITimelineEntityFactory _timelineEntityFactory;
     private readonly Office365Authentication _authentication;
     private readonly Office365Credentials _credentials;
     private readonly Office365CalendarService _office365CalenderService;
@@ -113,7 +114,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
     }
 
     public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory,
-        Oblatix.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory,
+        Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory,
         Office365Credentials credentials,
         Office365Authentication authentication,
         Office365CalendarService office365CalenderService,
@@ -131,7 +132,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
         Name = Translation.Current["Wizard_ExchangeCalendar_Configure_Header"];
         Title = Translation.Current["Wizard_ExchangeCalendar_Configure_Header"];
         UpdateInterval = "900";
-        HelpTopic = Oblatix.ManicTime.Common.WebTopics.HelpAddExchangeTimeline;
+        HelpTopic = Finkit.ManicTime.Common.WebTopics.HelpAddExchangeTimeline;
         IsAuthSuccess = false;
         TestConnectionCommand = new DelegateCommand(TestConnection) { CanExecute = true };
     }
@@ -201,9 +202,32 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
             return ((ExchangeCalendarTimeline)State.EditedTimeline).Color;
 
         return ColorHelper.RgbValuesToColor(
-            (byte)ArrayResources.GetInt(12),
-            (byte)ArrayResources.GetInt(13),
-            (byte)ArrayResources.GetInt(14));
+            (byte)ResourceLoader.GetInt32(12),
+            (byte)ResourceLoader.GetInt32(13),
+            (byte)ResourceLoader.GetInt32(14));
+    }
+
+    private bool TrySaveTimeline()
+    {
+        if (!IsAuthSuccess)
+            return false;
+
+        var timeline = (ExchangeCalendarTimeline)(State.EditedTimeline
+            ?? _timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.SourceTypeName));
+        timeline.DisplayName = Title;
+        timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+        timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
+        timeline.AccessToken = _credentials.AccessToken;
+        timeline.ValidUntilUtc = _credentials.ValidUntilUtc.FormatIso8601();
+        timeline.SerializedTokenCache = _credentials.SerializedTokenCache?.Select(b => (int)b).ToArray();
+        timeline.SerializedTokenCacheFormat = _credentials.SerializedTokenCacheFormat;
+
+        if (State.EditedTimeline == null)
+            State.AddTimeline(timeline);
+        else
+            State.UpdateTimeline(timeline);
+
+        return true;
     }
 
     public override WizardModel<TimelineEditorWizardState> GetNextPage() => null;
