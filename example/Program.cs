@@ -15,6 +15,8 @@ var host = PluginHost.FromFile(args.Length > 0 ? args[0] : "example/environment.
 using var calendarWeb = host.Environment["calendarWeb"] is JObject web
     ? new CalendarWebService((int)web["port"], JObject.Parse(File.ReadAllText(Path.Combine(host.BaseDir, (string)web["data"]))))
     : null;
+if (host.Environment["mailboxes"] is JObject mailboxes)
+    Exchange365WS.ExchangeServicePortTypeClient.Mailboxes = mailboxes.ToObject<System.Collections.Generic.Dictionary<string, Exchange365WS.Mailbox>>();
 host.LoadPlugins(Assembly.Load("Plugins"));
 foreach (var plugin in host.Plugins)
     Console.WriteLine($"plugin {plugin.Type.FullName}: {plugin.Context.ContentDir}");
