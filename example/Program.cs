@@ -18,6 +18,8 @@ using var calendarWeb = host.Environment["calendarWeb"] is JObject web
 UIAComWrapper.AutomationElement.LoadWindows(host.Environment["windows"]);
 if (host.Environment["outlook"] is JObject outlook)
     Finkit.ManicTime.Common.Win32.COM.MarshalEx.RegisterActiveObject("Outlook.Application", new Outlook.Application(outlook["folders"].ToObject<System.Collections.Generic.List<Outlook.MAPIFolder>>()));
+if (host.Environment["mailboxes"] is JObject mailboxes)
+    Exchange365WS.ExchangeServicePortTypeClient.Mailboxes = mailboxes.ToObject<System.Collections.Generic.Dictionary<string, Exchange365WS.Mailbox>>();
 host.LoadPlugins(Assembly.Load("Plugins"));
 foreach (var plugin in host.Plugins)
     Console.WriteLine($"plugin {plugin.Type.FullName}: {plugin.Context.ContentDir}");
