@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using CalendarWeb;
+using ClientPlugins.Timelines.ExchangeCalendar;
 using Exchange365WS;
 using Finkit.ManicTime.Client;
 using Newtonsoft.Json.Linq;
@@ -54,11 +55,11 @@ namespace Plugins.Tests
         PluginHost Start(string dayStartShift = "00:00") => TestHost.Start(JObject.Parse($@"{{
   settings: {{ DayStartShift: '{dayStartShift}', Office365CalendarAddress: 'http://127.0.0.1:{port}/api/v2.0/' }},
   timelines: {{
-    Office365: {{ type: 'ManicTime/ExchangeCalendar', properties: {{ AccessToken: 'token-ann', ValidUntilUtc: '2099-01-01T00:00:00Z' }} }},
-    BadToken: {{ type: 'ManicTime/ExchangeCalendar', properties: {{ AccessToken: 'token-eve', ValidUntilUtc: '2099-01-01T00:00:00Z' }} }},
-    Exchange: {{ type: 'ManicTime/ExchangeCalendar', properties: {{ username: 'bob@example.com', password: 'czNjcmV0' }} }},
-    WrongPassword: {{ type: 'ManicTime/ExchangeCalendar', properties: {{ username: 'bob@example.com', password: 'd3Jvbmc=' }} }},
-    NoCredentials: {{ type: 'ManicTime/ExchangeCalendar' }} }} }}"));
+    Office365: {{ type: 'ExchangeCalendar', properties: {{ AccessToken: 'token-ann', ValidUntilUtc: '2099-01-01T00:00:00Z' }} }},
+    BadToken: {{ type: 'ExchangeCalendar', properties: {{ AccessToken: 'token-eve', ValidUntilUtc: '2099-01-01T00:00:00Z' }} }},
+    Exchange: {{ type: 'ExchangeCalendar', properties: {{ username: 'bob@example.com', password: 'czNjcmV0' }} }},
+    WrongPassword: {{ type: 'ExchangeCalendar', properties: {{ username: 'bob@example.com', password: 'd3Jvbmc=' }} }},
+    NoCredentials: {{ type: 'ExchangeCalendar' }} }} }}"));
 
         static string[] DayView(PluginHost host, string timeline) =>
             host.DayView(timeline, new DateTime(2026, 12, 14), new DateTime(2026, 12, 15), TimeSpan.FromSeconds(30)).ToArray();
@@ -67,12 +68,13 @@ namespace Plugins.Tests
         public void ThePluginRegistersTheExchangeCalendarTimelineAndItsServices()
         {
             var registered = Start().Describe().ToList();
+            const string Type = ExchangeCalendarLoaderPluginConstants.TimelineTypeName;
 
-            Assert.Contains("timeline type: ManicTime/ExchangeCalendar (factory) (entity factory)", registered);
-            Assert.Contains("source type: ManicTime/ExchangeCalendar", registered);
-            Assert.Contains("day view loader: ManicTime/ExchangeCalendar: ClientPlugins.Timelines.ExchangeCalendar.ExchangeCalendarDayViewLoader", registered);
-            Assert.Contains("activity fetcher: ManicTime/ExchangeCalendar: ClientPlugins.Timelines.ExchangeCalendar.ExchangeCalendarActivityFetcher", registered);
-            Assert.Contains("add-timeline wizard: ManicTime/ExchangeCalendar", registered);
+            Assert.Contains($"timeline type: {Type} (factory) (entity factory)", registered);
+            Assert.Contains("source type: " + Type, registered);
+            Assert.Contains($"day view loader: {Type}: {typeof(ExchangeCalendarDayViewLoader).FullName}", registered);
+            Assert.Contains($"activity fetcher: {Type}: {typeof(ExchangeCalendarActivityFetcher).FullName}", registered);
+            Assert.Contains("add-timeline wizard: " + Type, registered);
         }
 
         [Fact]
