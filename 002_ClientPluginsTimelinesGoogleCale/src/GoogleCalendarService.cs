@@ -10,7 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Event = Google.Apis.Calendar.v3.Data.Event;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {

@@ -8,6 +8,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 {
     public class GoogleCalendarTimeline : Timeline
     {
+        public const string GoogleCalendarTimelineSource = GoogleCalendarLoaderPlugin.SourceTypeName;
+        public const string GoogleCalendarTimelineSourceType = GoogleCalendarLoaderPlugin.TimelineTypeName;
+
         public GoogleCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
         {
         }

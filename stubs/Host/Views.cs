@@ -22,7 +22,7 @@ namespace Finkit.ManicTime.Client.Views
     }
 
     /// <summary>A page of a wizard: the host shows its view, calls OnViewLoaded, then CanMoveToNextPage.</summary>
-    public abstract class WizardModel<TState> : INotifyPropertyChanged
+    public abstract partial class WizardModel<TState> : INotifyPropertyChanged
     {
         public string Name { get; set; }
         public string HelpTopic { get; set; }
