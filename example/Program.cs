@@ -8,6 +8,8 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using CalendarWeb;
 using Finkit.ManicTime.Client;
+using Google.Apis.Auth.OAuth2.Responses;
+using Google.Apis.Util.Store;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Newtonsoft.Json.Linq;
 
@@ -18,6 +20,13 @@ using var calendarWeb = host.Environment["calendarWeb"] is JObject web
 host.LoadPlugins(Assembly.Load("Plugins"));
 foreach (var plugin in host.Plugins)
     Console.WriteLine($"plugin {plugin.Type.FullName}: {plugin.Context.ContentDir}");
+// Google calendar timelines: the Calendar v3 client stand-in asks the calendar web service, and the
+// environment's tokens per timeline key are stored where the plugin's sign-in reads them, issued now.
+if (calendarWeb != null)
+    Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_BASE_URI", calendarWeb.BaseAddress + "calendar/v3/");
+foreach (var token in (host.Environment["googleTokens"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+    new FileDataStore(host.Plugins.Single(p => p.Type.Name == "GoogleCalendarLoaderPlugin").Context.ContentDir, true)
+        .StoreAsync(token.Name, new TokenResponse { AccessToken = (string)token.Value, TokenType = "Bearer", ExpiresInSeconds = 3600, IssuedUtc = DateTime.UtcNow }).Wait();
 
 string line;
 while ((line = Console.ReadLine()) != null)

@@ -30,6 +30,7 @@ namespace CalendarWeb
         /// <summary>The routes: each answers a request it knows (status and JSON body), else null.</summary>
         IEnumerable<Func<HttpListenerRequest, (int Status, JToken Body)?>> Routes => new Func<HttpListenerRequest, (int, JToken)?>[]
         {
+            Google,
         };
 
         async Task Serve()
