@@ -31,6 +31,7 @@ namespace CalendarWeb
         IEnumerable<Func<HttpListenerRequest, (int Status, JToken Body)?>> Routes => new Func<HttpListenerRequest, (int, JToken)?>[]
         {
             Office365CalendarView,
+            Google,
         };
 
         async Task Serve()
