@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Finkit.ManicTime.Common.Win32.COM;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared.DayStartShift;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {
@@ -48,7 +49,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     DateTime start = item.Start;
                     DateTime end = item.End;
                     bool isAllDay = item.AllDayEvent;
-                    if (isAllDay && from.Subtract(dayStartShift) != start)
+                    if (isAllDay && from.GetShiftedTime(dayStartShift) != start)
                         continue;
 
                     string subject = item.Subject;
