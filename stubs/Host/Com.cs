@@ -17,8 +17,6 @@ namespace Finkit.ManicTime.Common.Win32.COM
 
         public static void RegisterActiveObject(string progId, object instance) => runningObjects[progId] = instance;
 
-        public static void RevokeActiveObject(string progId) => runningObjects.TryRemove(progId, out _);
-
         public static object GetActiveObject(string progId)
         {
             if (runningObjects.TryGetValue(progId, out var instance))
@@ -43,18 +41,6 @@ namespace Finkit.ManicTime.Common.Win32.COM
             public override bool TryGetMember(GetMemberBinder binder, out object result)
             {
                 result = instance.GetType().InvokeMember(binder.Name, Public | BindingFlags.GetProperty | BindingFlags.GetField, null, instance, null);
-                return true;
-            }
-
-            public override bool TrySetMember(SetMemberBinder binder, object value)
-            {
-                instance.GetType().InvokeMember(binder.Name, Public | BindingFlags.SetProperty | BindingFlags.SetField, null, instance, new[] { value });
-                return true;
-            }
-
-            public override bool TryInvokeMember(InvokeMemberBinder binder, object[] args, out object result)
-            {
-                result = instance.GetType().InvokeMember(binder.Name, Public | BindingFlags.InvokeMethod, null, instance, args);
                 return true;
             }
         }

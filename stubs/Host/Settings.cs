@@ -96,8 +96,6 @@ namespace Finkit.ManicTime.Shared.Logging
 
         public static void WriteInfo(string message, params object[] args) => Write("INFO", Format(message, args));
 
-        public static void WriteWarning(string message, params object[] args) => Write("WARN", Format(message, args));
-
         static string Format(string message, object[] args) =>
             args == null || args.Length == 0 ? message : string.Format(CultureInfo.InvariantCulture, message, args);
 

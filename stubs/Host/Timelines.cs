@@ -101,7 +101,6 @@ namespace Finkit.ManicTime.Plugins.Folders
 {
     public class Folder
     {
-        public string DisplayName { get; set; }
     }
 }
 
