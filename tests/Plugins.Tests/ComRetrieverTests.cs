@@ -47,7 +47,7 @@ namespace Plugins.Tests
                 Console.SetError(standardError);
             }
 
-            Assert.Single(log.ToString().Split('\n'), l => l.StartsWith("[ERROR]"));
+            Assert.Single(log.ToString().Split('\n'), l => l.Contains("AcrobatRetreiver.GetDocumentInfoFromAcrobat"));
         }
     }
 }
