@@ -1,6 +1,7 @@
 // Plays the host's part: starts the stand-in host on an environment file, creates every
 // [Plugin] class and answers the commands read from standard input, one a line.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -8,6 +9,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using CalendarWeb;
 using Finkit.ManicTime.Client;
+using Finkit.ManicTime.Common.Win32.COM;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Util.Store;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
@@ -19,9 +21,9 @@ using var calendarWeb = host.Environment["calendarWeb"] is JObject web
     : null;
 UIAComWrapper.AutomationElement.LoadWindows(host.Environment["windows"]);
 if (host.Environment["outlook"] is JObject outlook)
-    Finkit.ManicTime.Common.Win32.COM.MarshalEx.RegisterActiveObject("Outlook.Application", new Outlook.Application(outlook["folders"].ToObject<System.Collections.Generic.List<Outlook.MAPIFolder>>()));
+    MarshalEx.RegisterActiveObject("Outlook.Application", new Outlook.Application(outlook["folders"].ToObject<List<Outlook.MAPIFolder>>()));
 if (host.Environment["mailboxes"] is JObject mailboxes)
-    Exchange365WS.ExchangeServicePortTypeClient.Mailboxes = mailboxes.ToObject<System.Collections.Generic.Dictionary<string, Exchange365WS.Mailbox>>();
+    Exchange365WS.ExchangeServicePortTypeClient.Mailboxes = mailboxes.ToObject<Dictionary<string, Exchange365WS.Mailbox>>();
 host.LoadPlugins(Assembly.Load("Plugins"));
 foreach (var plugin in host.Plugins)
     Console.WriteLine($"plugin {plugin.Type.FullName}: {plugin.Context.ContentDir}");
