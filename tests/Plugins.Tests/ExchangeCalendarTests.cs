@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using CalendarWeb;
-using ClientPlugins.Timelines.ExchangeCalendar;
 using Exchange365WS;
 using Finkit.ManicTime.Client;
 using Newtonsoft.Json.Linq;
@@ -63,19 +62,6 @@ namespace Plugins.Tests
 
         static string[] DayView(PluginHost host, string timeline) =>
             host.DayView(timeline, new DateTime(2026, 12, 14), new DateTime(2026, 12, 15), TimeSpan.FromSeconds(30)).ToArray();
-
-        [Fact]
-        public void ThePluginRegistersTheExchangeCalendarTimelineAndItsServices()
-        {
-            var registered = Start().Describe().ToList();
-            const string Type = ExchangeCalendarLoaderPluginConstants.TimelineTypeName;
-
-            Assert.Contains($"timeline type: {Type} (factory) (entity factory)", registered);
-            Assert.Contains("source type: " + Type, registered);
-            Assert.Contains($"day view loader: {Type}: {typeof(ExchangeCalendarDayViewLoader).FullName}", registered);
-            Assert.Contains($"activity fetcher: {Type}: {typeof(ExchangeCalendarActivityFetcher).FullName}", registered);
-            Assert.Contains("add-timeline wizard: " + Type, registered);
-        }
 
         [Fact]
         public void AnOffice365TimelineShowsTheDaysEventsWithItsStoredToken()

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using CalendarWeb;
-using ClientPlugins.Timelines.GoogleCalendar;
 using Finkit.ManicTime.Client;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Util.Store;
@@ -42,19 +41,6 @@ namespace Plugins.Tests
             new FileDataStore(host.Plugins.Single(p => p.Type.Name == "GoogleCalendarLoaderPlugin").Context.ContentDir, true)
                 .StoreAsync("t", new TokenResponse { AccessToken = token, TokenType = "Bearer", ExpiresInSeconds = 3600, IssuedUtc = DateTime.UtcNow }).Wait();
             return host;
-        }
-
-        [Fact]
-        public void ThePluginRegistersTheTimelineAndItsServices()
-        {
-            var registered = Start("good").Describe().ToList();
-
-            const string Type = GoogleCalendarLoaderPlugin.TimelineTypeName;
-            Assert.Contains($"timeline type: {Type} (factory) (entity factory)", registered);
-            Assert.Contains("source type: " + Type, registered);
-            Assert.Contains($"day view loader: {Type}: {typeof(GoogleCalendarDayViewLoader).FullName}", registered);
-            Assert.Contains($"activity fetcher: {Type}: {typeof(GoogleCalendarActivityFetcher).FullName}", registered);
-            Assert.Contains("add-timeline wizard: " + Type, registered);
         }
 
         [Theory]

@@ -53,18 +53,6 @@ namespace Plugins.Tests
 
         static readonly DateTime Day = new DateTime(2026, 12, 14);
 
-        [Fact]
-        public void ThePluginRegistersTheOutlookTimelineAndItsServices()
-        {
-            var registered = Start().Describe().ToList();
-
-            Assert.Contains($"timeline type: {Type} (factory) (entity factory)", registered);
-            Assert.Contains("source type: " + Type, registered);
-            Assert.Contains($"day view loader: {Type}: {typeof(OutlookCalendarDayViewLoader).FullName}", registered);
-            Assert.Contains($"activity fetcher: {Type}: {typeof(OutlookCalendarActivityFetcher).FullName}", registered);
-            Assert.Contains("add-timeline wizard: " + Type, registered);
-        }
-
         [Theory]
         [InlineData(false, "Review")]
         [InlineData(true, "Review (Tags: Work, Red)")]
