@@ -154,7 +154,8 @@ namespace Finkit.ManicTime.Client
             }
             catch (Exception e)
             {
-                lines.Add($"error {(e is AggregateException a ? a.InnerException : e).GetType().Name}: {(e is AggregateException b ? b.InnerException : e).Message}");
+                var error = e is AggregateException a ? a.InnerException : e;
+                lines.Add($"error {error.GetType().Name}: {error.Message}");
             }
             return lines;
         }
