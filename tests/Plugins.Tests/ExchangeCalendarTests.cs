@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -13,12 +14,14 @@ namespace Plugins.Tests
 {
     public class ExchangeCalendarTests : IDisposable
     {
+        // The service's times are UTC. Its events lie near noon UTC, so that in the zones from UTC-10 to UTC+11 they fall
+        // on the same local day when the code turns them local, and "On call" covers that whole day.
         const string Events = @"[
- { Id: 'e1', Subject: 'Standup', IsAllDay: false, Location: { DisplayName: 'Room 1' }, Categories: [ 'Team' ], Start: { DateTime: '2026-12-14T09:00:00' }, End: { DateTime: '2026-12-14T09:15:00' } },
- { Id: 'e2', Subject: 'Late call', IsAllDay: false, Location: { DisplayName: '' }, Categories: [], Start: { DateTime: '2026-12-13T23:00:00' }, End: { DateTime: '2026-12-14T01:00:00' } },
+ { Id: 'e1', Subject: 'Standup', IsAllDay: false, Location: { DisplayName: 'Room 1' }, Categories: [ 'Team' ], Start: { DateTime: '2026-12-14T12:00:00' }, End: { DateTime: '2026-12-14T12:15:00' } },
+ { Id: 'e2', Subject: 'On call', IsAllDay: false, Location: { DisplayName: '' }, Categories: [], Start: { DateTime: '2026-12-13T12:00:00' }, End: { DateTime: '2026-12-15T12:00:00' } },
  { Id: 'e3', Subject: 'Conference', IsAllDay: true, Location: { DisplayName: 'Hall' }, Categories: [ 'Travel', 'Work' ], Start: { DateTime: '2026-12-14T00:00:00' }, End: { DateTime: '2026-12-16T00:00:00' } },
  { Id: 'e4', Subject: 'Offsite', IsAllDay: true, Location: { DisplayName: '' }, Categories: [], Start: { DateTime: '2026-12-13T00:00:00' }, End: { DateTime: '2026-12-15T00:00:00' } },
- { Id: 'e5', Subject: 'Review', IsAllDay: false, Location: { DisplayName: 'Room 3' }, Categories: [], Start: { DateTime: '2026-12-15T14:00:00' }, End: { DateTime: '2026-12-15T15:00:00' } } ]";
+ { Id: 'e5', Subject: 'Review', IsAllDay: false, Location: { DisplayName: 'Room 3' }, Categories: [], Start: { DateTime: '2026-12-15T12:00:00' }, End: { DateTime: '2026-12-15T13:00:00' } } ]";
 
         readonly CalendarWebService web;
         readonly int port;
@@ -37,10 +40,10 @@ namespace Plugins.Tests
                     Password = "s3cret",
                     Items = new[]
                     {
-                        Item("m1", "Planning", "2026-12-14T10:00:00Z", "2026-12-14T11:30:00Z", location: "Room 2", categories: new[] { "Project" }),
-                        Item("m2", "Holiday", "2026-12-14T00:00:00Z", "2026-12-15T00:00:00Z", allDay: true),
-                        Item("m3", "Dinner", "2026-12-14T23:00:00Z", "2026-12-15T01:00:00Z"),
-                        Item("m4", "Retro", "2026-12-16T09:00:00Z", "2026-12-16T10:00:00Z"),
+                        Item("m1", "Planning", "2026-12-14T10:00:00", "2026-12-14T11:30:00", location: "Room 2", categories: new[] { "Project" }),
+                        Item("m2", "Holiday", "2026-12-14T00:00:00", "2026-12-15T00:00:00", allDay: true),
+                        Item("m3", "Dinner", "2026-12-14T23:00:00", "2026-12-15T01:00:00"),
+                        Item("m4", "Retro", "2026-12-16T09:00:00", "2026-12-16T10:00:00"),
                     }
                 }
             };
@@ -48,6 +51,10 @@ namespace Plugins.Tests
 
         public void Dispose() => web.Dispose();
 
+        /// <summary>A UTC time of the service turned local, as the day view prints it.</summary>
+        static string Local(string utc) => DateTime.SpecifyKind(DateTime.Parse(utc, CultureInfo.InvariantCulture), DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-dd HH:mm");
+
+        // The mailbox's items are written in local time (an all-day event starts at local midnight) and stored in UTC.
         static CalendarItemType Item(string id, string subject, string start, string end, bool allDay = false, string location = null, string[] categories = null) =>
             new CalendarItemType { ItemId = new ItemIdType { Id = id }, Subject = subject, Start = DateTime.Parse(start).ToUniversalTime(), End = DateTime.Parse(end).ToUniversalTime(), IsAllDayEvent = allDay, Location = location, Categories = categories };
 
@@ -68,8 +75,8 @@ namespace Plugins.Tests
         {
             Assert.Equal(new[]
             {
-                "2026-12-14 09:00 | 2026-12-14 09:15 | ExchangeCalendarKey #F33633 | Standup (Location: Room 1) (Tags: Team)",
-                "2026-12-14 00:00 | 2026-12-14 01:00 | ExchangeCalendarKey #F33633 | Late call",
+                $"{Local("2026-12-14T12:00")} | {Local("2026-12-14T12:15")} | ExchangeCalendarKey #F33633 | Standup (Location: Room 1) (Tags: Team)",
+                "2026-12-14 00:00 | 2026-12-15 00:00 | ExchangeCalendarKey #F33633 | On call",
                 "2026-12-14 00:00 | 2026-12-15 00:00 | ExchangeCalendarKey #F33633 | Conference (Location: Hall) (Tags: Travel, Work) (inactive)",
             }, DayView(Start(), "Office365"));
         }
@@ -88,13 +95,14 @@ namespace Plugins.Tests
         [Fact]
         public void TheActivityFetcherEnumeratesTheRangeOfShiftedDaysByEndTime()
         {
-            var lines = Start("04:00").Search("Office365", new DateTime(2026, 12, 14), new DateTime(2026, 12, 15), null);
+            var lines = Start("02:00").Search("Office365", new DateTime(2026, 12, 14), new DateTime(2026, 12, 15), null);
 
             Assert.Equal(new[]
             {
-                "2026-12-14 09:00 | 2026-12-14 09:15 | ExchangeCalendarKey #F33633 | Standup (Location: Room 1) (Tags: Team)",
-                "2026-12-15 14:00 | 2026-12-15 15:00 | ExchangeCalendarKey #F33633 | Review (Location: Room 3)",
-                "2026-12-14 04:00 | 2026-12-16 04:00 | ExchangeCalendarKey #F33633 | Conference (Location: Hall) (Tags: Travel, Work) (inactive)",
+                $"{Local("2026-12-14T12:00")} | {Local("2026-12-14T12:15")} | ExchangeCalendarKey #F33633 | Standup (Location: Room 1) (Tags: Team)",
+                $"2026-12-14 02:00 | {Local("2026-12-15T12:00")} | ExchangeCalendarKey #F33633 | On call",
+                $"{Local("2026-12-15T12:00")} | {Local("2026-12-15T13:00")} | ExchangeCalendarKey #F33633 | Review (Location: Room 3)",
+                "2026-12-14 02:00 | 2026-12-16 02:00 | ExchangeCalendarKey #F33633 | Conference (Location: Hall) (Tags: Travel, Work) (inactive)",
             }, lines);
         }
 
