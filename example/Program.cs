@@ -65,6 +65,9 @@ while ((line = Console.ReadLine()) != null)
             foreach (var text in host.DayView(words[1], DateTime.Parse(words[2], CultureInfo.InvariantCulture), DateTime.Parse(words[3], CultureInfo.InvariantCulture), TimeSpan.FromSeconds(30)))
                 Console.WriteLine(text);
             break;
+        case "set" when words.Length >= 3:
+            host.Settings.Update(words[1], JToken.Parse(line.Substring(line.IndexOf(words[1], StringComparison.Ordinal) + words[1].Length)));
+            break;
         case "search" when words.Length >= 4:
             foreach (var text in host.Search(words[1], DateTime.Parse(words[2], CultureInfo.InvariantCulture), DateTime.Parse(words[3], CultureInfo.InvariantCulture), words.Length > 4 ? words[4] : null))
                 Console.WriteLine(text);

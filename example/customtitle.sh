@@ -2,7 +2,8 @@
 # The window-title rules (008_CustomTitle) from the example; run: sh example/customtitle.sh
 # 1st start: the default rules file is created. Then an old jumplistrules.txt goes into the data
 # folder; the 2nd start moves it into place, and the rules file is edited while it runs.
-# 3rd start: the jump-list setting on, a jump list under XDG_CONFIG_HOME (application data here).
+# 3rd start: a jump list under XDG_CONFIG_HOME (application data here); the jump-list setting, off
+# at first, is turned on and off again while it runs.
 set -e
 cd "$(dirname "$0")"
 data=customtitle-data
@@ -31,6 +32,8 @@ echo "== $data: $(ls $data)"; echo "== $rules:"; cat $rules
 
 export XDG_CONFIG_HOME="$PWD/$data/config"
 mkdir -p "$XDG_CONFIG_HOME/Microsoft/Windows/Recent/AutomaticDestinations"
-printf '2026-12-01T10:00:00Z\t/home/me/old/readme.txt\n2026-12-02T09:30:00Z\t/home/me/docs/readme.txt\n' \
+printf '2026-12-01T10:00:00Z\t/home/me/old/readme.txt\n2026-12-02T09:30:00Z\t/home/me/docs/readme.txt\n2026-12-02T09:00:00Z\t/home/me/docs/notes.txt\n2026-12-02T08:00:00Z\t/home/me/docs/todo.txt\n' \
   > "$XDG_CONFIG_HOME/Microsoft/Windows/Recent/AutomaticDestinations/notepad.automaticDestinations-ms"
-printf 'document notepad "readme.txt - Notepad" %s\ndocument notepad "other.txt - Notepad" %s\nquit\n' $$ $$ | run customtitle-jumplist.json
+printf '%s\n' "document notepad \"notes.txt - Notepad\" $$" "set CustomTitle.JumpListRuleFilesEnabled true" \
+  "document notepad \"readme.txt - Notepad\" $$" "set CustomTitle.JumpListRuleFilesEnabled false" \
+  "document notepad \"todo.txt - Notepad\" $$" quit | run customtitle.json

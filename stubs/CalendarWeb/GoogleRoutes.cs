@@ -29,8 +29,6 @@ namespace CalendarWeb
             if (!match.Success)
                 return null;
             var calendar = calendars.FirstOrDefault(c => (string)c["id"] == Uri.UnescapeDataString(match.Groups[1].Value));
-            if (calendar == null)
-                return (404, new JObject { ["error"] = "no such calendar" });
             // An event counts when it ends after timeMin and starts before timeMax.
             DateTimeOffset Moment(JToken time) => DateTimeOffset.Parse((string)(time["dateTime"] ?? time["date"]), CultureInfo.InvariantCulture);
             DateTimeOffset Bound(string name, DateTimeOffset none) => request.QueryString[name] is string text ? DateTimeOffset.Parse(text, CultureInfo.InvariantCulture) : none;

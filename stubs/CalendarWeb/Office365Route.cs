@@ -20,17 +20,14 @@ namespace CalendarWeb
             var authorization = request.Headers["Authorization"] ?? "";
             var token = authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? authorization.Substring(7) : null;
             if (token == null || !(data["office365"]?[token] is JArray events))
-                return (401, Office365Error("InvalidAuthenticationToken", "Access token is empty or not valid."));
-            if (!DateTime.TryParse(request.QueryString["startDateTime"], CultureInfo.InvariantCulture, DateTimeStyles.None, out var start)
-                || !DateTime.TryParse(request.QueryString["endDateTime"], CultureInfo.InvariantCulture, DateTimeStyles.None, out var end))
-                return (400, Office365Error("ErrorInvalidParameter", "startDateTime and endDateTime are required."));
+                return (401, new JObject { ["error"] = new JObject { ["code"] = "InvalidAuthenticationToken", ["message"] = "Access token is empty or not valid." } });
+            var start = DateTime.Parse(request.QueryString["startDateTime"], CultureInfo.InvariantCulture);
+            var end = DateTime.Parse(request.QueryString["endDateTime"], CultureInfo.InvariantCulture);
             var select = request.QueryString["$select"]?.Split(',');
             var value = events.OfType<JObject>()
                 .Where(e => (DateTime)e["Start"]["DateTime"] < end && (DateTime)e["End"]["DateTime"] > start)
                 .Select(e => select == null ? e : new JObject(e.Properties().Where(p => p.Name == "Id" || select.Contains(p.Name, StringComparer.OrdinalIgnoreCase))));
             return (200, new JObject { ["value"] = new JArray(value) });
         }
-
-        static JObject Office365Error(string code, string message) => new JObject { ["error"] = new JObject { ["code"] = code, ["message"] = message } };
     }
 }

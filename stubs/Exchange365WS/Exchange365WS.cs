@@ -61,7 +61,7 @@ namespace Exchange365WS
         public FindItemType FindItem { get; }
     }
 
-    public enum DateTimePrecisionType { Seconds, Milliseconds }
+    public enum DateTimePrecisionType { Seconds }
 
     public class FindItemType
     {
@@ -87,7 +87,7 @@ namespace Exchange365WS
         public DefaultShapeNamesType BaseShape { get; set; }
     }
 
-    public enum DefaultShapeNamesType { IdOnly, Default, AllProperties }
+    public enum DefaultShapeNamesType { Default }
 
     public enum ItemQueryTraversalType { Shallow }
 
@@ -114,7 +114,7 @@ namespace Exchange365WS
         public ResponseMessageType[] Items { get; set; }
     }
 
-    public enum ResponseClassType { Success, Warning, Error }
+    public enum ResponseClassType { Success, Error }
 
     public enum ResponseCodeType { NoError, ErrorAccessDenied }
 

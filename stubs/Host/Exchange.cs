@@ -3,7 +3,6 @@
 // IPE's protection here is plain Base64 of the UTF-8 text: reversible and NOT security. A password
 // is written into a timeline as Convert.ToBase64String(Encoding.UTF8.GetBytes(password)).
 using System;
-using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text;
 using System.Threading;
@@ -23,17 +22,14 @@ namespace Finkit.ManicTime.Common.Servers.Repositories
 
 namespace Finkit.ManicTime.Client.Timelines.Messaging
 {
-    /// <summary>Saves timelines for the host: each saved timeline is kept under its key with a new timestamp.</summary>
+    /// <summary>Saves timelines for the host: each saved timeline gets a new timestamp.</summary>
     public class TimelinesMessageClient
     {
         long lastTimestamp;
 
-        public ConcurrentDictionary<string, Timeline> Saved { get; } = new ConcurrentDictionary<string, Timeline>();
-
         public Task<Timeline> SaveTimeline(Timeline timeline, CancellationToken cancellationToken)
         {
             timeline.Timestamp = Interlocked.Increment(ref lastTimestamp);
-            Saved[timeline.TimelineKey] = timeline;
             return Task.FromResult(timeline);
         }
     }

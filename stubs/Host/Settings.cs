@@ -38,10 +38,10 @@ namespace Finkit.ManicTime.Shared.AppSettings
             return new Subscription(() => changed -= safe);
         }
 
-        /// <summary>Replaces the settings and tells the subscribers.</summary>
-        public void Update(IReadOnlyDictionary<string, JToken> newValues)
+        /// <summary>Sets one setting and tells the subscribers.</summary>
+        public void Update(string key, JToken value)
         {
-            values = newValues;
+            values = new Dictionary<string, JToken>(values) { [key] = value };
             changed?.Invoke(GetSnapshot());
         }
 

@@ -43,19 +43,14 @@ namespace Finkit.ManicTime.Plugins.Timelines
 
     public class Timeline
     {
-        readonly Func<Timeline, string> getDefaultDisplayName;
-
         public Timeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName)
         {
             TimelineType = timelineType;
             TypeName = typeName;
-            GenericTypeName = genericTypeName;
-            this.getDefaultDisplayName = getDefaultDisplayName;
         }
 
         public TimelineType TimelineType { get; }
         public string TypeName { get; }
-        public string GenericTypeName { get; }
         public string TimelineKey { get; set; } = Guid.NewGuid().ToString("N");
         public string DisplayName { get; set; }
         public TimeSpan UpdateInterval { get; set; }
@@ -63,8 +58,6 @@ namespace Finkit.ManicTime.Plugins.Timelines
         public string SourceAddress { get; set; }
         public object Timestamp { get; set; }
         public IDictionary<string, object> Properties { get; } = new ConcurrentDictionary<string, object>();
-
-        public string GetDisplayName() => string.IsNullOrEmpty(DisplayName) ? getDefaultDisplayName(this) : DisplayName;
 
         /// <summary>The property as T (converted from what is stored), or default.</summary>
         public T GetPropertyValueOrDefault<T>(string name)
@@ -170,7 +163,6 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
         public SourceType(string name, Func<string> getDisplayName, int order)
         {
             Name = name;
-            GetDisplayName = getDisplayName;
             Order = order;
         }
 
@@ -181,7 +173,6 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
         }
 
         public string Name { get; }
-        public Func<string> GetDisplayName { get; }
         public int Order { get; }
         public bool AllowMultipleInstances { get; }
         public string HelpTopic { get; private set; }

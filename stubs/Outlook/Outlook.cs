@@ -50,7 +50,7 @@ namespace Outlook
         /// <summary>The items meeting every condition of a filter like "[Start] &lt; 'DATE' AND [End] &gt; 'DATE'".</summary>
         public Items Restrict(string filter)
         {
-            var conditions = Regex.Matches(filter, @"\[(\w+)\]\s*(<=|>=|<>|<|>|=)\s*'([^']*)'");
+            var conditions = Regex.Matches(filter, @"\[(\w+)\]\s*([<>])\s*'([^']*)'");
             var items = new Items { IncludeRecurrences = IncludeRecurrences };
             items.AddRange(this.Where(item => conditions.All(c => Holds(item, c.Groups[1].Value, c.Groups[2].Value, c.Groups[3].Value))));
             return items;
@@ -59,15 +59,7 @@ namespace Outlook
         static bool Holds(AppointmentItem item, string property, string comparison, string text)
         {
             var order = Comparer.Default.Compare(Value(item, property), Convert.ChangeType(text, Property(property).PropertyType, CultureInfo.CurrentCulture));
-            return comparison switch
-            {
-                "<" => order < 0,
-                "<=" => order <= 0,
-                ">" => order > 0,
-                ">=" => order >= 0,
-                "=" => order == 0,
-                _ => order != 0
-            };
+            return comparison == "<" ? order < 0 : order > 0;
         }
 
         static object Value(AppointmentItem item, string property) => Property(property).GetValue(item);

@@ -18,19 +18,15 @@ namespace UIAComWrapper
         public static readonly ControlType Edit = Get("Edit");
         public static readonly ControlType Button = Get("Button");
 
-        ControlType(string name) { ProgrammaticName = "ControlType." + name; }
-
-        public string ProgrammaticName { get; }
+        ControlType() { }
 
         /// <summary>The one control type of that name.</summary>
-        public static ControlType Get(string name) => byName.GetOrAdd(name, n => new ControlType(n));
+        public static ControlType Get(string name) => byName.GetOrAdd(name, n => new ControlType());
     }
 
     public sealed class AutomationPattern
     {
-        internal AutomationPattern(string name) { ProgrammaticName = name; }
-
-        public string ProgrammaticName { get; }
+        internal AutomationPattern() { }
     }
 
     public struct AutomationElementInformation
@@ -106,7 +102,7 @@ namespace UIAComWrapper
 
     public class ValuePattern
     {
-        public static readonly AutomationPattern Pattern = new AutomationPattern("ValuePatternIdentifiers.Pattern");
+        public static readonly AutomationPattern Pattern = new AutomationPattern();
 
         internal ValuePattern(string value) { Current = new ValuePatternInformation { Value = value }; }
 
@@ -120,7 +116,7 @@ namespace UIAComWrapper
 
     public class LegacyIAccessiblePattern
     {
-        public static readonly AutomationPattern Pattern = new AutomationPattern("LegacyIAccessiblePatternIdentifiers.Pattern");
+        public static readonly AutomationPattern Pattern = new AutomationPattern();
 
         internal LegacyIAccessiblePattern(string description, string defaultAction)
         {

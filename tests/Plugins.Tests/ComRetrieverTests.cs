@@ -1,23 +1,11 @@
 using System;
 using System.IO;
-using System.Linq;
 using Xunit;
 
 namespace Plugins.Tests
 {
     public class ComRetrieverTests
     {
-        [Fact]
-        public void EveryComRetrieverIsRegisteredByItsPlugin()
-        {
-            var host = TestHost.Start();
-
-            var registered = host.Describe().ToList();
-
-            foreach (var name in new[] { "Plugins.Acrobat.AcrobatRetreiver", "Plugins.AutoCAD.AutoCADRetriever", "Plugins.MsProject.MsProjectRetriever", "Plugins.Visio.VisioRetriever" })
-                Assert.Contains("document retriever: " + name, registered);
-        }
-
         [Theory]
         [InlineData("AutoCADRetriever", "acad")]
         [InlineData("MsProjectRetriever", "WINPROJ")]

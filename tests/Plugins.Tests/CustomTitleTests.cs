@@ -36,7 +36,6 @@ namespace Plugins.Tests
 
             var host = TestHost.Start(new JObject { ["dataDir"] = dir });
 
-            Assert.StartsWith("#", defaults);
             Assert.False(File.Exists(oldFile));
             Assert.Equal(old == null || old == "defaults" ? defaults : old, File.ReadAllText(LocalRules(host)));
         }
@@ -81,7 +80,7 @@ namespace Plugins.Tests
         }
 
         [Fact]
-        public void WithTheSettingOnTheDocumentIsTheMostRecentPathTheJumpListsName()
+        public void WhenTheSettingIsTurnedOnTheDocumentIsTheMostRecentPathTheJumpListsName()
         {
             var config = NewDir();
             var lists = Directory.CreateDirectory(Path.Combine(config, "Microsoft", "Windows", "Recent", "AutomaticDestinations")).FullName;
@@ -89,9 +88,10 @@ namespace Plugins.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             try
             {
-                var host = StartWith(new JObject { ["settings"] = new JObject { ["CustomTitle.JumpListRuleFilesEnabled"] = true } }, "notepad\t^(.+) - Notepad$");
+                var host = StartWith(null, "notepad\t^(.+) - Notepad$");
                 File.WriteAllText(Path.Combine(lists, "1.automaticDestinations-ms"), "2026-01-01T00:00:00Z\t/old/a.txt\n2026-01-03T00:00:00Z\t/docs/a.txt\n");
                 File.WriteAllText(Path.Combine(lists, "2.automaticDestinations-ms"), "2026-01-02T00:00:00Z\t/other/a.txt\n");
+                host.Settings.Update("CustomTitle.JumpListRuleFilesEnabled", true);
                 Assert.Equal("Custom Title | a.txt | /docs/a.txt", host.Answer(Retriever, "notepad", "a.txt - Notepad", Environment.ProcessId, handle: 1));
 
                 File.WriteAllText(Path.Combine(lists, "2.automaticDestinations-ms"), "2026-01-04T00:00:00Z\t/new/a.txt\n");

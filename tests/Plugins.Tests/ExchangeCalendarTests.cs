@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -14,8 +13,7 @@ namespace Plugins.Tests
 {
     public class ExchangeCalendarTests : IDisposable
     {
-        // The service's times are UTC. Its events lie near noon UTC, so that in the zones from UTC-10 to UTC+11 they fall
-        // on the same local day when the code turns them local, and "On call" covers that whole day.
+        // UTC times near noon: turned local, on the same day in the zones from UTC-10 to UTC+11; "On call" covers that day.
         const string Events = @"[
  { Id: 'e1', Subject: 'Standup', IsAllDay: false, Location: { DisplayName: 'Room 1' }, Categories: [ 'Team' ], Start: { DateTime: '2026-12-14T12:00:00' }, End: { DateTime: '2026-12-14T12:15:00' } },
  { Id: 'e2', Subject: 'On call', IsAllDay: false, Location: { DisplayName: '' }, Categories: [], Start: { DateTime: '2026-12-13T12:00:00' }, End: { DateTime: '2026-12-15T12:00:00' } },
@@ -51,10 +49,9 @@ namespace Plugins.Tests
 
         public void Dispose() => web.Dispose();
 
-        /// <summary>A UTC time of the service turned local, as the day view prints it.</summary>
-        static string Local(string utc) => DateTime.SpecifyKind(DateTime.Parse(utc, CultureInfo.InvariantCulture), DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-dd HH:mm");
+        static string Local(string utc) => DateTime.Parse(utc + "Z").ToString("yyyy-MM-dd HH:mm");
 
-        // The mailbox's items are written in local time (an all-day event starts at local midnight) and stored in UTC.
+        // Written in local time (an all-day event starts at local midnight), stored in UTC.
         static CalendarItemType Item(string id, string subject, string start, string end, bool allDay = false, string location = null, string[] categories = null) =>
             new CalendarItemType { ItemId = new ItemIdType { Id = id }, Subject = subject, Start = DateTime.Parse(start).ToUniversalTime(), End = DateTime.Parse(end).ToUniversalTime(), IsAllDayEvent = allDay, Location = location, Categories = categories };
 

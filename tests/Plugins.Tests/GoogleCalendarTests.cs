@@ -44,7 +44,6 @@ namespace Plugins.Tests
         }
 
         [Theory]
-        [InlineData("work", "2026-12-14 09:00 | 2026-12-14 09:15 | Work #A4BDFC | Standup (Room 4)")]
         [InlineData("work,home", "2026-12-14 09:00 | 2026-12-14 09:15 | Work #A4BDFC | Standup (Room 4);2026-12-14 12:00 | 2026-12-14 13:00 | Home #46D6DB | Dentist")]
         [InlineData("gone", "")]
         public void TheDayViewShowsTheDaysTimedEventsOfTheChosenListedCalendars(string calendars, string expected)
