@@ -53,6 +53,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 if (ex is MsalUiRequiredException == false)
                 {
                     ApplicationLog.WriteError(ex);
+                    throw;
                 }
                 else
                 {
