@@ -32,8 +32,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     group.Color = a.Color;
                     group.SourceId = a.Id;
                     group.DisplayKey = group.DisplayName;
-                    return a.CalendarEvents.Where(a => !a.IsAllDay && DateTimeHelper.FromUnshiftedDateTime(a.StartTime) > from.AsStartDate(dayStartShift) &&
-                                                       DateTimeHelper.FromUnshiftedDateTime(a.EndTime) < to.AsStartDate(dayStartShift)).Select(a =>
+                    return a.CalendarEvents.Where(a => !a.IsAllDay && DateTimeHelper.FromUnshiftedDateTime(a.StartTime) < to.AsStartDate(dayStartShift) &&
+                                                       DateTimeHelper.FromUnshiftedDateTime(a.EndTime) > from.AsStartDate(dayStartShift)).Select(a =>
                     {
                         var activity = createActivity();
                         activity.Group = group;

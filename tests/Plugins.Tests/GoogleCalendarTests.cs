@@ -2,8 +2,12 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using CalendarWeb;
+using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Finkit.ManicTime.Client;
+using Finkit.ManicTime.Client.Views;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Util.Store;
 using Newtonsoft.Json.Linq;
@@ -44,7 +48,7 @@ namespace Plugins.Tests
         }
 
         [Theory]
-        [InlineData("work,home", "2026-12-14 09:00 | 2026-12-14 09:15 | Work #A4BDFC | Standup (Room 4);2026-12-14 12:00 | 2026-12-14 13:00 | Home #46D6DB | Dentist")]
+        [InlineData("work,home", "2026-12-14 09:00 | 2026-12-14 09:15 | Work #A4BDFC | Standup (Room 4);2026-12-14 22:00 | 2026-12-15 00:00 | Work #A4BDFC | Deploy;2026-12-14 12:00 | 2026-12-14 13:00 | Home #46D6DB | Dentist")]
         [InlineData("gone", "")]
         public void TheDayViewShowsTheDaysTimedEventsOfTheChosenListedCalendars(string calendars, string expected)
         {
@@ -66,7 +70,21 @@ namespace Plugins.Tests
         {
             var lines = Start("good", "work").Search("t", new DateTime(2026, 12, 14), new DateTime(2026, 12, 16), null);
 
-            Assert.Equal(new[] { "Planning", "Standup (Room 4)" }, lines.Select(l => l.Split(" | ")[3]));
+            Assert.Equal(new[] { "Planning", "Deploy", "Deploy", "Standup (Room 4)" }, lines.Select(l => l.Split(" | ")[3]));
+        }
+
+        [Fact]
+        public void TheWizardEditingATimelineWhoseCalendarsCannotBeListedShowsTheError()
+        {
+            var host = Start("stale", "work");
+            var wizard = (AddGoogleCalendarTimelineViewModel)host.Timelines.WizardFactories[GoogleCalendarLoaderPlugin.TimelineTypeName]();
+            wizard.State = new TimelineEditorWizardState { EditedTimeline = host.CreateTimeline("t") };
+
+            wizard.OnViewLoaded(false);
+
+            Assert.True(SpinWait.SpinUntil(() => wizard.Error != null, TimeSpan.FromSeconds(30)));
+            Assert.Contains("Unauthorized", wizard.Error.Message);
+            Assert.False(wizard.ConnectionSuccessful);
         }
     }
 }

@@ -108,13 +108,21 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
         if (State.EditedTimeline != null)
         {
             Title = string.IsNullOrEmpty(State.EditedTimeline!.DisplayName) ? Translation.Current["Google Calendar Timeline"] : State.EditedTimeline!.DisplayName;
-            await RefreshCalendarList();
+            try
+            {
+                await RefreshCalendarList();
+            }
+            catch (Exception ex)
+            {
+                Error = ex;
+            }
         }
         AuthorizeCommand.CanExecute = State.EditedTimeline == null;
     }
 
     private async void OnAuthorize()
     {
+        Error = null;
         IsRefreshing = true;
         ShowCancelButton = true;
         cancellationTokenSource = new CancellationTokenSource();
@@ -218,7 +226,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 
         result.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Google Calendar Timeline"];
         result.UpdateInterval = TimeSpan.FromMinutes(10);
-        var selectedCalendars = CalendarList.Where(x => x.IsChecked).ToArray();
+        var selectedCalendars = CalendarList?.Where(x => x.IsChecked).ToArray() ?? Array.Empty<GoogleCalendarListItem>();
         if (!selectedCalendars.Any())
         {
             Error = new ArgumentException("Please add at least one Google Calendar to the timeline.");
