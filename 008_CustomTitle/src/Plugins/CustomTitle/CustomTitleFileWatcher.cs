@@ -112,7 +112,7 @@ namespace Plugins.CustomTitle
                 return;
             }
 
-            if (string.Compare(e.OldFullPath, this.customTitleFilePath, StringComparison.OrdinalIgnoreCase) == 0)
+            if (string.Compare(e.OldFullPath, this.customTitleFilePath, StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(e.FullPath, this.customTitleFilePath, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 this.RaiseChanged();
                 return;

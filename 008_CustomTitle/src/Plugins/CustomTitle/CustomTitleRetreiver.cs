@@ -28,7 +28,7 @@ namespace Plugins.CustomTitle
                 });
                 
                 return fileContent
-                    .Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
+                    .Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
                     .Where(t => !t.StartsWith("#") && t.IndexOfAny(new[] { '\t' }) > 0)
                     .Select(line =>
                     {
@@ -43,6 +43,7 @@ namespace Plugins.CustomTitle
                             DocumentReplacement = GetFieldValue(columns, 6)
                         };
                     })
+                    .Where(rule => IsValidPattern(rule.TitleRegex) && (rule.DocumentRegex == null || IsValidPattern(rule.DocumentRegex)))
                     .ToArray();
             }
             catch(Exception e)
@@ -51,6 +52,19 @@ namespace Plugins.CustomTitle
 #pragma warning disable IDE0300 // Simplify collection initialization
                 return new TitleRule[0];
 #pragma warning restore IDE0300 // Simplify collection initialization
+            }
+        }
+
+        private static bool IsValidPattern(string pattern)
+        {
+            try
+            {
+                _ = new Regex(pattern);
+                return true;
+            }
+            catch (ArgumentException)
+            {
+                return false;
             }
         }
 
