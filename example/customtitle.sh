@@ -1,5 +1,5 @@
 #!/bin/sh
-# The window-title rules (008_CustomTitle) from the example; run: sh example/customtitle.sh
+# The window-title rules (plugin/Plugins/CustomTitle) from the example; run: sh example/customtitle.sh
 # 1st start: the default rules file is created. Then an old jumplistrules.txt goes into the data
 # folder; the 2nd start moves it into place, and the rules file is edited while it runs.
 # 3rd start: a jump list under XDG_CONFIG_HOME (application data here); the jump-list setting, off

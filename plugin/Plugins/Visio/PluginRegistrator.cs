@@ -5,7 +5,7 @@ using Plugins.MsProject;
 namespace Plugins.Visio
 {
 	[Plugin]
-	public partial class PluginRegistrator
+	public class PluginRegistrator
 	{
 		public PluginRegistrator(IServiceRegistry serviceRegistry)
 		{

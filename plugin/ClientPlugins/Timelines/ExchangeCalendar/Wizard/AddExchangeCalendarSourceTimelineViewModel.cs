@@ -17,14 +17,6 @@ using Finkit.ManicTime.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 
-/// <summary>
-/// Interaction logic for AddExchangeCalendarSourceTimelineView.xaml
-/// </summary>
-public partial class AddExchangeCalendarSourceTimelineView : ViewControl
-{
-    public AddExchangeCalendarSourceTimelineView() => InitializeComponent();
-}
-
 public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEditorWizardState>
 {
     private readonly ITimelineFactory _timelineFactory;
