@@ -13,41 +13,41 @@ internal class EmbeddedResources
     /// <summary>
     /// Get int value of assembly's resource, given its index.
     /// </summary>
-    public static int GetIntValue(int a)
+    public static int GetIntValue(int index)
     {
-        return ResourceTable.Instance.Int32Values[a];
+        return ResourceTable.Instance.Int32Values[index];
     }
 
     /// <summary>
     /// Get long value of assembly's resource, given its index.
     /// </summary>
-    public static long GetLongValue(int a)
+    public static long GetLongValue(int index)
     {
-        return ResourceTable.Instance.Int64Values[a];
+        return ResourceTable.Instance.Int64Values[index];
     }
 
     /// <summary>
     /// Get float value of assembly's resource, given its index.
     /// </summary>
-    public static float GetFloatValue(int a)
+    public static float GetFloatValue(int index)
     {
-        return ResourceTable.Instance.SingleValues[a];
+        return ResourceTable.Instance.SingleValues[index];
     }
 
     /// <summary>
     /// Get double value of assembly's resource, given its index.
     /// </summary>
-    public static double GetDoubleValue(int a)
+    public static double GetDoubleValue(int index)
     {
-        return ResourceTable.Instance.DoubleValues[a];
+        return ResourceTable.Instance.DoubleValues[index];
     }
 
     /// <summary>
     /// Read serialized array from a byte array.
     /// </summary>
-    public static Array DeserializeArray(byte[] a)
+    public static Array DeserializeArray(byte[] data)
     {
-        Stream stream = ResourceStreams.hb((Stream)new MemoryStream(a));
+        Stream stream = ResourceStreams.Filter(new MemoryStream(data));
         try
         {
             return ResourceTable.ReadArray(stream);
@@ -85,13 +85,13 @@ internal class EmbeddedResources
 
         private ResourceTable()
         {
-            Stream stream = ResourceStreams.hb(Assembly.GetExecutingAssembly().GetManifestResourceStream(nameProvider()));
+            Stream stream = ResourceStreams.Filter(Assembly.GetExecutingAssembly().GetManifestResourceStream(nameProvider()));
             ReadValues(stream);
         }
 
-        private void ReadValues(Stream a)
+        private void ReadValues(Stream stream)
         {
-            BinaryReader reader = new BinaryReader(a);
+            BinaryReader reader = new BinaryReader(stream);
 
             int count = reader.ReadInt32() ^ 239609468;
             if (count > 0)
@@ -134,9 +134,9 @@ internal class EmbeddedResources
             }
         }
 
-        internal static Array ReadArray(Stream a)
+        internal static Array ReadArray(Stream stream)
         {
-            BinaryReader reader = new BinaryReader(a);
+            BinaryReader reader = new BinaryReader(stream);
             int length = reader.ReadInt32() ^ 639935323;
             string typeName = reader.ReadString();
             byte elementType = reader.ReadByte();

@@ -26,7 +26,7 @@ internal class ResourceLoader
 
 	public static Array DeserializeArray(byte[] data)
 	{
-		using (Stream stream = aa.ec(new MemoryStream(data)))
+		using (Stream stream = ResourceStreams.Filter(new MemoryStream(data)))
 		{
 			return DataTables.ReadArray(stream);
 		}
@@ -65,7 +65,7 @@ internal class ResourceLoader
 
 		private DataTables()
 		{
-			Stream stream = aa.ec(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameProvider.Invoke()));
+			Stream stream = ResourceStreams.Filter(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameProvider()));
 			Load(stream);
 		}
 

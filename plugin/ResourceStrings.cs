@@ -36,7 +36,7 @@ internal sealed class ResourceStrings
 
 		private StringStore()
 		{
-			Stream stream = aa.ec(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameGetter.Invoke(0)));
+			Stream stream = ResourceStreams.Filter(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameGetter(0)));
 			BinaryReader reader = new BinaryReader(stream);
 			entries = new Dictionary<int, string>();
 			long length = stream.Length;
