@@ -59,7 +59,7 @@ public class AcrobatRetreiver : DocumentRetreiverBase
             var path = fileName.ToString();
             if (path.StartsWith("/"))
             {
-                path = path[1..2].ToString() + ":" + path[2..];
+                path = path[1..2] + ":" + path[2..];
                 path = path.Replace('/', '\\');
                 return new DocumentInfo
                 {

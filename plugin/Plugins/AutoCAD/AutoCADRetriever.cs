@@ -23,12 +23,12 @@ namespace Plugins.AutoCAD
             try
             {
                 var document = RetrieveAutoCAD();
-                _allSessions[application.WindowTitle] = document;
+                _documentCache[application.WindowTitle] = document;
                 return document;
             }
             catch ( COMException e ) when ( (uint)e.HResult == RpcServerCallRetryLater )
             {
-                return _allSessions.TryGetValue( application.WindowTitle, out var document ) ? document : null;
+                return _documentCache.TryGetValue( application.WindowTitle, out var document ) ? document : null;
             }
         }
 
@@ -40,7 +40,7 @@ namespace Plugins.AutoCAD
 
             try
             {
-                acad = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject( "AutoCAD.Application" );
+                acad = MarshalEx.GetActiveObject( "AutoCAD.Application" );
 
                 dynamic acDoc = ReflectionDynamicWrapperExtension.ToDynamicWrapper( acad ).ActiveDocument;
                 dynamic fullName = ReflectionDynamicWrapperExtension.ToDynamicWrapper( acDoc ).FullName;
@@ -61,6 +61,6 @@ namespace Plugins.AutoCAD
             return document;
         }
 
-        private readonly Dictionary<string, DocumentInfo> _allSessions = new Dictionary<string, DocumentInfo>();
+        private readonly Dictionary<string, DocumentInfo> _documentCache = new Dictionary<string, DocumentInfo>();
     }
 }

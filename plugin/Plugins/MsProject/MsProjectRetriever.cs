@@ -28,7 +28,7 @@ namespace Plugins.MsProject
 		{
 			try
 			{
-				var documentInfo = GetVisioDocument();
+				var documentInfo = GetActiveDocumentInfo();
 				documentCache[application.WindowTitle] = documentInfo;
 				return documentInfo;
 			}
@@ -38,29 +38,29 @@ namespace Plugins.MsProject
 			}
 		}
 
-		private DocumentInfo GetVisioDocument()
+		private DocumentInfo GetActiveDocumentInfo()
 		{
 			DocumentInfo documentInfo = null;
-			dynamic ofcapp = null;
+			dynamic application = null;
 
 			try
 			{
-				ofcapp = MarshalEx.GetActiveObject("MSProject.Application");
-				dynamic ofc = ReflectionDynamicWrapperExtension.ToDynamicWrapper(ofcapp).Object;
-				dynamic docobj = ReflectionDynamicWrapperExtension.ToDynamicWrapper(ofc).ActiveProjectFile;
-				if (!string.IsNullOrEmpty((string)docobj))
+				application = MarshalEx.GetActiveObject("MSProject.Application");
+				dynamic applicationObject = ReflectionDynamicWrapperExtension.ToDynamicWrapper(application).Object;
+				dynamic activeProjectFile = ReflectionDynamicWrapperExtension.ToDynamicWrapper(applicationObject).ActiveProjectFile;
+				if (!string.IsNullOrEmpty((string)activeProjectFile))
 				{
 					documentInfo = new DocumentInfo();
-					documentInfo.DocumentGroupName = System.IO.Path.GetDirectoryName((string)docobj);
-					documentInfo.DocumentName = (string)docobj;
+					documentInfo.DocumentGroupName = Path.GetDirectoryName((string)activeProjectFile);
+					documentInfo.DocumentName = (string)activeProjectFile;
 					documentInfo.DocumentType = "Microsoft Project";
 				}
 			}
 			finally
 			{
-				if (ofcapp != null)
+				if (application != null)
 				{
-					Marshal.ReleaseComObject(ofcapp);
+					Marshal.ReleaseComObject(application);
 				}
 			}
 
