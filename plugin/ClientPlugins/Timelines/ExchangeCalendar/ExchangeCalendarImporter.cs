@@ -64,7 +64,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 }
                 else
                 {
-                    activity.StartTime = @from;
+                    activity.StartTime = from;
                     activity.EndTime = to;
                     activity.IsActive = false;
                 }
@@ -103,7 +103,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                 if (!item.IsAllDayEvent)
                 {
-                    activity.StartTime = from > item.Start.ToLocalTime() ? @from : item.Start.ToLocalTime();
+                    activity.StartTime = from > item.Start.ToLocalTime() ? from : item.Start.ToLocalTime();
                     activity.EndTime = to < item.End.ToLocalTime() ? to : item.End.ToLocalTime();
                 }
                 else

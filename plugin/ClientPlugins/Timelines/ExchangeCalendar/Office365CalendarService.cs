@@ -60,17 +60,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         client?.Dispose();
       }
 
-      dynamic data = JToken.Parse(responseData);
-      object response1 = ((JToken)data["value"]).ToString();
-      Office365CalendarItem[] result1 = JsonConvert.DeserializeObject<Office365CalendarItem[]>((string)response1, JsonSettings.Default);
-      
-      return result1;
+      var data = JToken.Parse(responseData);
+      return JsonConvert.DeserializeObject<Office365CalendarItem[]>(data["value"].ToString(), JsonSettings.Default);
     }
 
     async Task RefreshToken(ExchangeCalendarTimeline timelineToRefresh)
     {
-      var fiveMinFromNow = DateTime.UtcNow.Add(TimeSpan.FromMinutes(0));
-      if (m_Credentials.ValidUntilUtc >= fiveMinFromNow)
+      if (m_Credentials.ValidUntilUtc >= DateTime.UtcNow)
       {
         // Token still valid
         return;

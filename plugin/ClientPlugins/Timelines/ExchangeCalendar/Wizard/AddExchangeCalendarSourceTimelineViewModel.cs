@@ -159,7 +159,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
         {
             Error = null;
             ConnectionStatusVisible = false;
-            await _authentication.RefreshTokenSilentlyAsync(_hasDefaultAccountAlreadyBeenSet != true).ConfigureAwait(false);
+            await _authentication.RefreshTokenSilentlyAsync(!_hasDefaultAccountAlreadyBeenSet).ConfigureAwait(false);
             await _office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
             IsAuthSuccess = true;
         }
