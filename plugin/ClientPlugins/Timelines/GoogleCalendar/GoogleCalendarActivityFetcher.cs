@@ -26,24 +26,24 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 		public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
 		{
-			var timeSpan = globalAppSettings.GetSnapshot(null, true).GetDayStartShiftAsTimeSpan();
-			var d = endDate;
-			while (d >= startDate)
+			var dayStartShift = globalAppSettings.GetSnapshot(null, true).GetDayStartShiftAsTimeSpan();
+			var date = endDate;
+			while (date >= startDate)
 			{
 				var events = googleCalendarImporter.GetEvents(
 					((GoogleCalendarTimeline)timeline).TimelineKey,
 					() => timelineEntityFactory.Create<Group>(timeline),
 					() => timelineEntityFactory.Create<Activity>(timeline),
 					((GoogleCalendarTimeline)timeline).CalendarsToShow,
-					WindowsDayStartShiftHelper.AsStartDateTime(d, timeSpan),
-					WindowsDayStartShiftHelper.AsStartDateTime(d + 1, timeSpan));
+					WindowsDayStartShiftHelper.AsStartDateTime(date, dayStartShift),
+					WindowsDayStartShiftHelper.AsStartDateTime(date + 1, dayStartShift));
 				
 				foreach (var item in events.OrderByDescending(a => a.EndTime))
 				{
 					yield return item;
 				}
 				
-				d--;
+				date--;
 			}
 		}
 	}

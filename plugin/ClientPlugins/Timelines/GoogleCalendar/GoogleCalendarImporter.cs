@@ -23,25 +23,25 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
         {
             return _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result
-                .SelectMany(a =>
+                .SelectMany(calendar =>
                 {
                     var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShiftAsTimeSpan();
 
                     var group = createGroup();
-                    group.DisplayName = a.Title;
-                    group.Color = a.Color;
-                    group.SourceId = a.Id;
+                    group.DisplayName = calendar.Title;
+                    group.Color = calendar.Color;
+                    group.SourceId = calendar.Id;
                     group.DisplayKey = group.DisplayName;
-                    return a.CalendarEvents.Where(a => !a.IsAllDay && DateTimeHelper.FromUnshiftedDateTime(a.StartTime) < to.AsStartDate(dayStartShift) &&
-                                                       DateTimeHelper.FromUnshiftedDateTime(a.EndTime) > from.AsStartDate(dayStartShift)).Select(a =>
+                    return calendar.CalendarEvents.Where(calendarEvent => !calendarEvent.IsAllDay && DateTimeHelper.FromUnshiftedDateTime(calendarEvent.StartTime) < to.AsStartDate(dayStartShift) &&
+                                                       DateTimeHelper.FromUnshiftedDateTime(calendarEvent.EndTime) > from.AsStartDate(dayStartShift)).Select(calendarEvent =>
                     {
                         var activity = createActivity();
                         activity.Group = group;
-                        activity.AdditionalData = a.Description;
-                        if (!a.IsAllDay)
+                        activity.AdditionalData = calendarEvent.Description;
+                        if (!calendarEvent.IsAllDay)
                         {
-                            activity.StartTime = a.StartTime < from ? from : a.StartTime;
-                            activity.EndTime = a.EndTime > to ? to : a.EndTime;
+                            activity.StartTime = calendarEvent.StartTime < from ? from : calendarEvent.StartTime;
+                            activity.EndTime = calendarEvent.EndTime > to ? to : calendarEvent.EndTime;
                         }
                         else
                         {
@@ -49,8 +49,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                             activity.EndTime = to;
                         }
 
-                        activity.SourceId = a.Id;
-                        activity.DisplayName = a.Summary + (string.IsNullOrEmpty(a.Location) ? "" : $" ({a.Location})");
+                        activity.SourceId = calendarEvent.Id;
+                        activity.DisplayName = calendarEvent.Summary + (string.IsNullOrEmpty(calendarEvent.Location) ? "" : $" ({calendarEvent.Location})");
                         activity.IsActive = true;
                         return activity;
                     });

@@ -60,14 +60,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             {
                 // timelineKey is the user key in the token store, so each timeline keeps its own
                 // sign-in.
-                var credentials = await GoogleWebAuthorizationBroker.AuthorizeAsync(
+                return await GoogleWebAuthorizationBroker.AuthorizeAsync(
                     new ClientSecrets { ClientId = clientId, ClientSecret = clientSecret },
                     new[] { CalendarService.Scope.CalendarReadonly },
                     timelineKey,
                     cancellationToken,
                     _store).ConfigureAwait(false);
-
-                return credentials;
             }
             catch (ArgumentException)
             {
@@ -154,7 +152,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         private GoogleCalendarListItem ConvertToClientModel(CalendarListEntry g)
         {
             // Calendars start unselected in the list.
-            var m = new GoogleCalendarListItem()
+            return new GoogleCalendarListItem()
             {
                 IsChecked = false,
                 Summary = g.Summary,
@@ -162,8 +160,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 Description = g.Description,
                 BackgroundColor = new System.Windows.Media.SolidColorBrush(ToColor(g.BackgroundColor.ToArgb()))
             };
-            
-            return m;
         }
     }
 }

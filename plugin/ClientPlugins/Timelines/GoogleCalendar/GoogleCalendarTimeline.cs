@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared;
@@ -17,14 +16,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
         public int GroupColor
         {
-            get => this.GetPropertyValueOrDefault<int>("groupColor");
-            set => ((ConcurrentDictionary<string, object>)Properties)["groupColor"] = value;
+            get => GetPropertyValueOrDefault<int>("groupColor");
+            set => Properties["groupColor"] = value;
         }
 
         public string[] CalendarsToShow
         {
             get => GetPropertyValueOrDefault<string[]>("calendarsToShow");
-            set => ((ConcurrentDictionary<string, object>)Properties)["calendarsToShow"] = value;
+            set => Properties["calendarsToShow"] = value;
         }
     }
 }

@@ -158,8 +158,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 
     private async Task<bool> AuthenticateUser(CancellationToken cancellationToken)
     {
-        var user = await googleCalendarService.GetCredentialsAsync(cacheKey, cancellationToken);
-        userCredential = user;
+        userCredential = await googleCalendarService.GetCredentialsAsync(cacheKey, cancellationToken);
         return userCredential != null;
     }
 
