@@ -254,17 +254,17 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                     this.UseCategories,
                     () => this.timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(outlookCalendarTimeline),
                     () => this.timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Activities.Activity>(outlookCalendarTimeline),
-                    Clock.Now.Invoke().Date,
-                    Clock.Now.Invoke().Date.AddDays(1).Date,
+                    Clock.Now().Date,
+                    Clock.Now().Date.AddDays(1).Date,
                     this.globalAppSettings.GetSnapshot().GetDayStartShiftAsTimeSpan());
 
                 if (this.State.EditedTimeline == null)
                 {
-                    this.State.AddTimeline.Invoke(outlookCalendarTimeline);
+                    this.State.AddTimeline(outlookCalendarTimeline);
                 }
                 else
                 {
-                    this.State.UpdateTimeline.Invoke(outlookCalendarTimeline);
+                    this.State.UpdateTimeline(outlookCalendarTimeline);
                 }
             }
             catch (Exception ex)
