@@ -9,13 +9,13 @@ using Finkit.ManicTime.Shared.Helpers;
 
 namespace Plugins.CustomTitle
 {
-    [DocumentRetreiverAttribute(DocumentCacheOption = DocumentCacheOption.Global, CallOrder = 11)]
+    [DocumentRetreiver(DocumentCacheOption = DocumentCacheOption.Global, CallOrder = 11)]
     public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
     {
         /// <summary>
         /// Retrieves rules from a single rules file.
         /// </summary>
-        private static TitleRule[] RetrieveThemesFromRulesFile(string filePath)
+        private static TitleRule[] RetrieveRulesFromFile(string filePath)
         {
             string fileContent;
             try
@@ -97,7 +97,7 @@ namespace Plugins.CustomTitle
         private readonly JumpListRecentFileRetriever _jumpListRecentFileRetriever;
         private readonly RecentFileCache _recentFileCache;
 
-        private TitleRule[] _themes;
+        private TitleRule[] _rules;
         private readonly object _locker = new();
 
         private string LocalRulesFilePath
@@ -119,12 +119,12 @@ namespace Plugins.CustomTitle
 
         private CustomTitleFileWatcher _customTitleFileWatcher;
 
-        private TitleRule[] Themes
+        private TitleRule[] Rules
         {
             get
             {
-                return _themes ??= RetrieveThemesFromRulesFile(LocalRulesFilePath)
-                    .Union(RetrieveThemesFromRulesFile(CommonRulesFilePath))
+                return _rules ??= RetrieveRulesFromFile(LocalRulesFilePath)
+                    .Union(RetrieveRulesFromFile(CommonRulesFilePath))
                     .ToArray();
             }
         }
@@ -144,8 +144,8 @@ namespace Plugins.CustomTitle
         {
             lock (_locker)
             {
-                var themes = Themes;
-                if (themes != null)
+                var rules = Rules;
+                if (rules != null)
                 {
                     {
                         var cached = _recentFileCache.GetOrClearFromCache(application);
@@ -156,20 +156,20 @@ namespace Plugins.CustomTitle
                     string windowTitle;
                     string itemTitle;
 
-                    foreach (var theme in Themes.Where(t => string.Equals(application.ProcessName, t.ProcessName, StringComparison.Ordinal)))
+                    foreach (var rule in Rules.Where(t => string.Equals(application.ProcessName, t.ProcessName, StringComparison.Ordinal)))
                     {
                         windowTitle = "";
                         itemTitle = "";
 
-                        if (theme.TitleReplacement != null)
+                        if (rule.TitleReplacement != null)
                         {
-                            if (!TryEvaluateTitle(application.WindowTitle, theme.TitleRegex, theme.TitleReplacement, out var extensionTitle))
+                            if (!TryEvaluateTitle(application.WindowTitle, rule.TitleRegex, rule.TitleReplacement, out var replacedTitle))
                                 continue;
-                            windowTitle = extensionTitle;
+                            windowTitle = replacedTitle;
                         }
                         else
                         {
-                            var firstMatch = Regex.Match(application.WindowTitle, theme.TitleRegex);
+                            var firstMatch = Regex.Match(application.WindowTitle, rule.TitleRegex);
                             if (firstMatch.Success && firstMatch.Groups.Count >= 2)
                             {
                                 for (int i = 1; i < firstMatch.Groups.Count; i++)
@@ -181,17 +181,17 @@ namespace Plugins.CustomTitle
                             }
                         }
 
-                        if (theme.DocumentRegex != null)
+                        if (rule.DocumentRegex != null)
                         {
-                            if (theme.DocumentReplacement != null)
+                            if (rule.DocumentReplacement != null)
                             {
-                                if (!TryEvaluateTitle(application.WindowTitle, theme.DocumentRegex, theme.DocumentReplacement, out var itemTitleGroupName))
+                                if (!TryEvaluateTitle(application.WindowTitle, rule.DocumentRegex, rule.DocumentReplacement, out var replacedItemTitle))
                                     continue;
-                                itemTitle = itemTitleGroupName;
+                                itemTitle = replacedItemTitle;
                             }
                             else
                             {
-                                var itemMatch = Regex.Match(application.WindowTitle, theme.DocumentRegex);
+                                var itemMatch = Regex.Match(application.WindowTitle, rule.DocumentRegex);
                                 if (itemMatch.Success && itemMatch.Groups.Count >= 2)
                                 {
                                     for (int i = 1; i < itemMatch.Groups.Count; i++)
@@ -246,15 +246,15 @@ namespace Plugins.CustomTitle
 
         private bool TryEvaluateTitle(string title, string pattern, string expression, out string output)
         {
-            int groupIndex = 0;
-            MatchEvaluator MatchEvaulatorDelegate = (Match match) =>
+            int matchCount = 0;
+            MatchEvaluator evaluator = (Match match) =>
             {
-                groupIndex++;
+                matchCount++;
                 return match.Result(expression);
             };
 
-            output = Regex.Replace(title, pattern, MatchEvaulatorDelegate);
-            return groupIndex > 0;
+            output = Regex.Replace(title, pattern, evaluator);
+            return matchCount > 0;
         }
 
         public void Dispose()
@@ -307,7 +307,7 @@ namespace Plugins.CustomTitle
         {
             lock (_locker)
             {
-                _themes = null;
+                _rules = null;
             }
         }
 

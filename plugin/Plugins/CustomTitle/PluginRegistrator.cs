@@ -33,15 +33,15 @@ namespace Plugins.CustomTitle
                 customTitleRetreiver.GetLocalRulesFilePath());
 
             // Create the local rules file with the default rules if it does not exist
-            TryCopyFile(customTitleRetreiver.GetLocalRulesFilePath());
+            TryCreateDefaultFile(customTitleRetreiver.GetLocalRulesFilePath());
 
             // Subscribe to app settings change
-            appSettingsSubscription = appSettings.SafeSubscribe(ExtractDefaultJumpListRulesFile);
+            appSettingsSubscription = appSettings.SafeSubscribe(ApplyJumpListRuleFilesEnabled);
 
-            ExtractDefaultJumpListRulesFile(appSettingsSnapshot);
+            ApplyJumpListRuleFilesEnabled(appSettingsSnapshot);
         }
 
-        private void ExtractDefaultJumpListRulesFile(IGlobalAppSettingsSnapshot appSettingsSnapshot)
+        private void ApplyJumpListRuleFilesEnabled(IGlobalAppSettingsSnapshot appSettingsSnapshot)
         {
             bool jumpListRuleFilesEnabled = appSettingsSnapshot.Get<bool?>("CustomTitle.JumpListRuleFilesEnabled") ??
                                             false;
@@ -93,7 +93,7 @@ namespace Plugins.CustomTitle
             }
         }
 
-        private void TryCopyFile(string localFilePath)
+        private void TryCreateDefaultFile(string localFilePath)
         {
             try
             {
