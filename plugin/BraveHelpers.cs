@@ -11,7 +11,7 @@ internal static class BraveHelpers
     {
         if (value is null)
         {
-            return (null);
+            return null;
         }
         Uri url;
         try

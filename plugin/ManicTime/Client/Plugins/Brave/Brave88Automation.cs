@@ -8,14 +8,14 @@ using Plugins.Common;
 namespace ManicTime.Client.Plugins.Brave;
 public class Brave88Automation : IAutomationDocumentRetreiver
 {
-    private readonly AutomationPath _brave88Automation;
+    private readonly AutomationPath _addressBarPath;
 
 
-    private Microsoft.Extensions.Logging.ILogger<Brave88Automation> _logger;
+    private ILogger<Brave88Automation> _logger;
 	public Brave88Automation(ILoggerFactory loggerFactory)
 	{
         _logger = loggerFactory.CreateLogger<Brave88Automation>();
-        _brave88Automation = new AutomationPath(new[]
+        _addressBarPath = new AutomationPath(new[]
         {
             new AutomationNodeRule(ControlType.Pane, null),
             new AutomationNodeRule(ControlType.Pane, null),
@@ -29,12 +29,12 @@ public class Brave88Automation : IAutomationDocumentRetreiver
     public bool TestRules(IntPtr windowHandle)
     {
         _logger.LogDebug("Test Path");
-        return _brave88Automation.TestPath(windowHandle);
+        return _addressBarPath.TestPath(windowHandle);
     }
 
     public DocumentInfo GetDocumentFromProcess(IntPtr windowHandle)
     {
-        var url = BraveHelpers.ParseUrl(_brave88Automation.GetTextValue(windowHandle));
+        var url = BraveHelpers.ParseUrl(_addressBarPath.GetTextValue(windowHandle));
         if (url is not null)
         {
             return new DocumentInfo()

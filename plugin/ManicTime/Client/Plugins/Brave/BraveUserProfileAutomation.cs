@@ -15,13 +15,13 @@ public class BraveUserProfileAutomation
 
     private AutomationPath CreateProfilePath(string user)
     {
-        bool MatchesUser(AutomationElement e)
+        bool MatchesUser(AutomationElement element)
         {
-            var element = e.Current;
-            return element.IsEnabled &&
-               element.Name == user &&
-               e.TryExtractPattern<LegacyIAccessiblePattern>(LegacyIAccessiblePattern.Pattern).Current.Description == "" &&
-               e.TryExtractPattern<LegacyIAccessiblePattern>(LegacyIAccessiblePattern.Pattern).Current.DefaultAction != "";
+            var current = element.Current;
+            return current.IsEnabled &&
+               current.Name == user &&
+               element.TryExtractPattern<LegacyIAccessiblePattern>(LegacyIAccessiblePattern.Pattern).Current.Description == "" &&
+               element.TryExtractPattern<LegacyIAccessiblePattern>(LegacyIAccessiblePattern.Pattern).Current.DefaultAction != "";
         }
 
         return new AutomationPath(new[]
