@@ -1,43 +1,8 @@
-// Host stand-in: what the Google calendar timeline uses besides the timeline parts: the wizard
-// page's busy state, cancel and close request, the error display, colour text and day start times.
+// Host stand-in: what the Google calendar timeline uses besides the timeline parts: the error
+// display, colour text and day start times.
 using System;
 using System.Globalization;
-using Finkit.ManicTime.Client.Main.Views;
 using Finkit.ManicTime.Shared.Logging;
-
-namespace Finkit.ManicTime.Client.Views
-{
-    public abstract partial class WizardModel<TState>
-    {
-        bool isRefreshing;
-        bool showCancelButton;
-
-        /// <summary>The window that shows the wizard (none here).</summary>
-        public object WindowHost { get; set; }
-
-        public bool IsRefreshing
-        {
-            get => isRefreshing;
-            set { isRefreshing = value; OnPropertyChanged(nameof(IsRefreshing)); }
-        }
-
-        public bool ShowCancelButton
-        {
-            get => showCancelButton;
-            set { showCancelButton = value; OnPropertyChanged(nameof(ShowCancelButton)); }
-        }
-
-        /// <summary>The wizard asks the page to close with this result.</summary>
-        public event Action<MessageButtons> CloseRequested;
-
-        /// <summary>The user pressed Cancel while the page was busy.</summary>
-        protected virtual void OnCancel()
-        {
-        }
-
-        protected void OnCloseRequested(MessageButtons result) => CloseRequested?.Invoke(result);
-    }
-}
 
 namespace Finkit.ManicTime.Client.Main.Views
 {

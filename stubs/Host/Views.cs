@@ -1,10 +1,12 @@
-// Host stand-in: what the add-timeline wizards and views use: the wizard model, its state,
-// the timeline factory, the view base class, commands, translations and help topics.
+// Host stand-in: what the add-timeline wizards and views use: the wizard model (with a page's busy
+// state, cancel and close request), its state, the timeline factory, the view base class, commands,
+// translations and help topics.
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Finkit.ManicTime.Client.Main.Views;
 using Finkit.ManicTime.Plugins.Timelines;
 
 namespace Finkit.ManicTime.Client.Views
@@ -22,7 +24,7 @@ namespace Finkit.ManicTime.Client.Views
     }
 
     /// <summary>A page of a wizard: the host shows its view, calls OnViewLoaded, then CanMoveToNextPage.</summary>
-    public abstract partial class WizardModel<TState> : INotifyPropertyChanged
+    public abstract class WizardModel<TState> : INotifyPropertyChanged
     {
         public string Name { get; set; }
         public string HelpTopic { get; set; }
@@ -41,6 +43,34 @@ namespace Finkit.ManicTime.Client.Views
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+        bool isRefreshing;
+        bool showCancelButton;
+
+        /// <summary>The window that shows the wizard (none here).</summary>
+        public object WindowHost { get; set; }
+
+        public bool IsRefreshing
+        {
+            get => isRefreshing;
+            set { isRefreshing = value; OnPropertyChanged(nameof(IsRefreshing)); }
+        }
+
+        public bool ShowCancelButton
+        {
+            get => showCancelButton;
+            set { showCancelButton = value; OnPropertyChanged(nameof(ShowCancelButton)); }
+        }
+
+        /// <summary>The wizard asks the page to close with this result.</summary>
+        public event Action<MessageButtons> CloseRequested;
+
+        /// <summary>The user pressed Cancel while the page was busy.</summary>
+        protected virtual void OnCancel()
+        {
+        }
+
+        protected void OnCloseRequested(MessageButtons result) => CloseRequested?.Invoke(result);
     }
 }
 
